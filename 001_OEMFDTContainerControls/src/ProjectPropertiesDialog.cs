@@ -73,7 +73,7 @@ namespace OEMFDTContainer.Controls
             bool enableProjectPropertiesDialog = true;
             // In read-only mode, either requested by the caller or because the project is opened
             // read-only, OK is disabled. The description then cannot be written back.
-            if (readOnly == true || frameProject.DataAccessMode == DataAccessModeEnum.Onlyread)
+            if (readOnly == true || frameProject.DataAccessMode == DataAccessModeEnum.ReadOnly)
             {
                 enableProjectPropertiesDialog = false;
             }

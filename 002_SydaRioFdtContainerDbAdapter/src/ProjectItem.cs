@@ -99,7 +99,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 throw new System.InvalidOperationException("Cannot perform Create on an exist project.");
             }
 
-            var record = CreateNewRecord(userInformation, DataAccessModeEnum.DataAccessReadWriteAccess);
+            var record = CreateNewRecord(userInformation, DataAccessModeEnum.ReadWrite);
             return record;
         }
 
@@ -294,7 +294,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             {
                 // The array also contains null entries from temporary Save As records.
                 competitiveUsers = _records.Select(r => r.User).ToArray();
-                var writeRecords = _records.Where(r => r.AccessMode == DataAccessModeEnum.DataAccessReadWriteAccess).ToList();
+                var writeRecords = _records.Where(r => r.AccessMode == DataAccessModeEnum.ReadWrite).ToList();
                 // A writer is matched by reference, so a different UserInformation instance for
                 // the same user is refused.
                 if (writeRecords.Count != 0 && !ReferenceEquals(writeRecords[0].User, userInformation))
@@ -303,7 +303,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 }
                 // Read-write access is refused whenever any record exists, read-only or temporary
                 // included.
-                if (accessMode == DataAccessModeEnum.DataAccessReadWriteAccess && _records.Count != 0)
+                if (accessMode == DataAccessModeEnum.ReadWrite && _records.Count != 0)
                 {
                     return false;
                 }
@@ -436,7 +436,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         {
             // A null user marks the record as temporary, and CleanUpTemporaryRecords removes it
             // after saving.
-            var record = CreateNewRecord(null, DataAccessModeEnum.DataAccessReadOnlyAccess);
+            var record = CreateNewRecord(null, DataAccessModeEnum.ReadOnly);
             dataManager.LoadProject(record, true);
         }
 

@@ -42,7 +42,7 @@ namespace SydaRio.FdtContainer.DbAdapter.FileOperation {
             // Readable mode works on a temp copy so the project file stays untouched. Overwrite is
             // needed because the temp file already exists, and changes to the copy are lost on
             // Dispose.
-            if (dataAccessMode == DataAccessModeEnum.Readable) {
+            if (dataAccessMode == DataAccessModeEnum.ReadOnly) {
                 File.Copy(_filePath, _tempPath, true);
                 _innerDbFile = new InnerDbFile(_tempPath);
             } else {

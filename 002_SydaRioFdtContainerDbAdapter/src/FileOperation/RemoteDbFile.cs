@@ -50,7 +50,7 @@ namespace SydaRio.FdtContainer.DbAdapter.FileOperation
                 throw new InvalidOperationException("The DbFile was already openned.");
             }
 
-            _remoteStream = dataAccessMode == DataAccessModeEnum.DataAccessModeRead
+            _remoteStream = dataAccessMode == DataAccessModeEnum.ReadOnly
                 ? new FileStream(_remoteFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)
                 : new FileStream(_remoteFile, FileMode.Open, FileAccess.ReadWrite, FileShare.Read);
             
