@@ -395,7 +395,8 @@ namespace SydaRio.FdtContainer.DbAdapter
         /// </summary>
         private void SaveProject(IDataManager dataManager, bool saveAs)
         {
-            var record = GetTheSaveRecord();
+            // Save As of a project nobody writes takes the temporary record LoadForSaveAs loaded.
+            var record = GetTheSaveRecord() ?? (saveAs ? _records.FirstOrDefault(r => r.User == null) : null);
             if (saveAs && record == null)
             {
                 throw new System.InvalidOperationException("Save as a not loaded project.");

@@ -22,12 +22,17 @@ namespace System.Data.SqlServerCe
     /// <summary>
     /// A connection to one database file. Takes "Data Source", "File Mode" ("Read Write", "Read Only",
     /// "Shared Read", "Exclusive"), "Encrypt", "LCID" and "Temp File Directory"; the read modes open read-only.
+    /// While open it holds the file with the sharing its File Mode allows, so a file that another holder
+    /// keeps from writing cannot be opened "Read Write".
     /// </summary>
     public sealed class SqlCeConnection : DbConnection
     {
         private string _connectionString;
         private string _dataSource;
         private bool _readOnly;
+        private FileAccess _access;
+        private FileShare _share;
+        private FileStream _hold;
         private SqliteConnection _inner;
 
         public SqlCeConnection() { }
@@ -49,18 +54,29 @@ namespace System.Data.SqlServerCe
                 switch (fileMode.ToLowerInvariant())
                 {
                     case "read only":
+                        SetMode(true, FileAccess.Read, FileShare.ReadWrite);
+                        break;
                     case "shared read":
-                        _readOnly = true;
+                        SetMode(true, FileAccess.Read, FileShare.Read);
                         break;
                     case "read write":
+                        SetMode(false, FileAccess.ReadWrite, FileShare.ReadWrite);
+                        break;
                     case "exclusive":
-                        _readOnly = false;
+                        SetMode(false, FileAccess.ReadWrite, FileShare.None);
                         break;
                     default:
                         throw new SqlCeException("Unknown File Mode '" + fileMode + "'.");
                 }
                 _connectionString = value;
             }
+        }
+
+        private void SetMode(bool readOnly, FileAccess access, FileShare share)
+        {
+            _readOnly = readOnly;
+            _access = access;
+            _share = share;
         }
 
         public override string Database { get { return string.Empty; } }
@@ -80,6 +96,18 @@ namespace System.Data.SqlServerCe
             if (_inner != null && _inner.State == ConnectionState.Open) return;
             if (string.IsNullOrEmpty(_dataSource) || !File.Exists(_dataSource))
                 throw new SqlCeException("The database file cannot be found. Check the path to the database. [ Data Source = " + _dataSource + " ]");
+            try
+            {
+                _hold = new FileStream(_dataSource, FileMode.Open, _access, _share);
+            }
+            catch (IOException e)
+            {
+                throw new SqlCeException("The database file is in use. [ Data Source = " + _dataSource + " ]", e);
+            }
+            catch (UnauthorizedAccessException e)
+            {
+                throw new SqlCeException("Access to the database file is not allowed. [ Data Source = " + _dataSource + " ]", e);
+            }
             var inner = new SqliteConnection(string.Format("Data Source={0};Read Only={1};FailIfMissing=True;Pooling=False",
                 _dataSource, _readOnly ? "True" : "False"));
             try
@@ -94,6 +122,7 @@ namespace System.Data.SqlServerCe
             catch (SqliteException e)
             {
                 inner.Dispose();
+                ReleaseHold();
                 throw new SqlCeException("The file is not a valid database file. [ Data Source = " + _dataSource + " ]", e);
             }
             _inner = inner;
@@ -105,6 +134,7 @@ namespace System.Data.SqlServerCe
             if (_inner == null) return;
             _inner.Dispose();
             _inner = null;
+            ReleaseHold();
             OnStateChange(new StateChangeEventArgs(ConnectionState.Open, ConnectionState.Closed));
         }
 
@@ -121,6 +151,13 @@ namespace System.Data.SqlServerCe
         protected override DbCommand CreateDbCommand()
         {
             return new SqlCeCommand { Connection = this };
+        }
+
+        private void ReleaseHold()
+        {
+            if (_hold == null) return;
+            _hold.Dispose();
+            _hold = null;
         }
 
         private SqliteConnection RequireOpen()
