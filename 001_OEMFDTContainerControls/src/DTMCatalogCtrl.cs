@@ -8,6 +8,7 @@ using System.Globalization;
 using System.Resources;
 using System.Reflection;
 using OEMFDTContainer.Runtime;
+using DTMCatalogData = OEMFDTContainer.Runtime.DTMCatalogData;
 using System.Linq;
 
 
@@ -485,27 +486,24 @@ namespace OEMFDTContainer.Controls
                 switch (category) 
                 {
                     // field device
-                    case Fdt.Dtm.DtmCategory.DeviceDtm:
+                    case Fdt.Dtm.DtmCategory.Device:
                         return m_StdImage_CommDevice;
 
                     // comm device
-                    case Fdt.Dtm.DtmCategory.CommunicationDtm:
+                    case Fdt.Dtm.DtmCategory.Communication:
                         return m_StdImage_FieldDevice;
                     
                     // gateway
-                    case Fdt.Dtm.DtmCategory.GatewayDtm:
+                    case Fdt.Dtm.DtmCategory.Gateway:
                         return m_StdImage_GatewayDevice;
                     
                     // module device
-                    case Fdt.Dtm.DtmCategory.ModuleDtm:
+                    case Fdt.Dtm.DtmCategory.Module:
                         return m_StdImage_ModuleDevice;
 
                     // block device
-                    case Fdt.Dtm.DtmCategory.BlockDtm:
+                    case Fdt.Dtm.DtmCategory.Block:
                         return m_StdImage_BlockDevice;
-
-                    case Fdt.Dtm.DtmCategory.Gateway:
-                        return m_StdImage_GatewayDevice;
                 }
 
                 // -1 is returned for categories without a case and for every non-DTM-type node.
@@ -750,24 +748,20 @@ namespace OEMFDTContainer.Controls
             {
                 switch (line.DTMType)
                 {
-                    case Fdt.Dtm.DtmCategory.DeviceDtm:
+                    case Fdt.Dtm.DtmCategory.Device:
                         imageIndex = m_StdImage_CommDevice;
                         break;
 
-                    case Fdt.Dtm.DtmCategory.CommunicationDtm:
+                    case Fdt.Dtm.DtmCategory.Communication:
                         imageIndex = m_StdImage_FieldDevice;
-                        break;
-
-                    case Fdt.Dtm.DtmCategory.GatewayDtm:
-                        imageIndex = m_StdImage_GatewayDevice;
-                        break;
-
-                    case Fdt.Dtm.DtmCategory.ModuleDtm:
-                        imageIndex = m_StdImage_ModuleDevice;
                         break;
 
                     case Fdt.Dtm.DtmCategory.Gateway:
                         imageIndex = m_StdImage_GatewayDevice;
+                        break;
+
+                    case Fdt.Dtm.DtmCategory.Module:
+                        imageIndex = m_StdImage_ModuleDevice;
                         break;
 
                     // Any other category leaves the item's image index as it was.

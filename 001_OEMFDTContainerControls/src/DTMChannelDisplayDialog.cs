@@ -5,6 +5,7 @@ using System.Collections.Generic;
 
 using OEMFDTContainer.Runtime;
 using OEMFDTContainer.Runtime.Callbacks;
+using DTMDialog = OEMFDTContainer.Runtime.Callbacks.DTMDialog;
 using OEMFDTContainer.Controls.Misc;
 
 namespace OEMFDTContainer.Controls
@@ -245,7 +246,7 @@ namespace OEMFDTContainer.Controls
             }
             catch
             {
-                NetworkViewControl.DisplayMessage(_envGui, DTMDialog.MessageButtonsEnum.OK, DTMDialog.MessageTypeEnum.ERROR, "ChannelDisplayDialog_NoMenu");
+                NetworkViewControl.DisplayMessage(_envGui, DTMDialog.MessageButtonsEnum.OK, DTMDialog.MessageTypeEnum.Error, "ChannelDisplayDialog_NoMenu");
                 // Returns focus to the dialog after the message box.
                 Focus();
             }

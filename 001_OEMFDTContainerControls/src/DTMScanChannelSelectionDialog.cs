@@ -7,7 +7,7 @@ using System.Collections.Generic;
 using OEMFDTContainer.Runtime;
 using Fdt;
 using System.Linq;
-using NetworkViewControl;
+using static OEMFDTContainer.Controls.NetworkViewControl;
 
 namespace OEMFDTContainer.Controls
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using OEMFDTContainer.Runtime;
+using DTMCatalogData = OEMFDTContainer.Runtime.DTMCatalogData;
 using Fdt.Communication;
 using Fdt;
 

@@ -20,6 +20,7 @@ using Fdt;
 using Fdt.Dtm;
 using Fdt.Frame.ImportExport;
 using OEMFDTContainer.Runtime;
+using DTMCatalogData = OEMFDTContainer.Runtime.DTMCatalogData;
 using OEMFDTContainer.Runtime.Callbacks;
 using OEMFDTContainer.Runtime.Callbacks.DTMDialog;
 using OEMFDTContainer.Runtime.Exceptions;

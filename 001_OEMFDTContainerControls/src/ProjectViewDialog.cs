@@ -436,7 +436,7 @@ namespace OEMFDTContainer.Controls
       // Message types not listed keep no icon.
       switch (icon)
       {
-        case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Critical:
+        case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Error:
           theIcon = MessageBoxIcon.Warning;
           break;
         case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Information:
@@ -445,7 +445,7 @@ namespace OEMFDTContainer.Controls
         case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Question:
           theIcon = MessageBoxIcon.Question;
           break;
-        case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Warning:
+        case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Exclamation:
           theIcon = MessageBoxIcon.Stop;
           break;
       }
@@ -455,10 +455,10 @@ namespace OEMFDTContainer.Controls
         case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.AbortRetryIgnore:
           theButtons = MessageBoxButtons.AbortRetryIgnore;
           break;
-        case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.Ok:
+        case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.OK:
           theButtons = MessageBoxButtons.OK;
           break;
-        case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.OkCancel:
+        case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.OKCancel:
           theButtons = MessageBoxButtons.OKCancel;
           break;
         case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.RetryCancel:
@@ -479,7 +479,7 @@ namespace OEMFDTContainer.Controls
         case Runtime.Callbacks.DTMDialog.DefaultMessageButtonsEnum.Button2:
           switch (buttons)
           {
-            case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.OkCancel:
+            case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.OKCancel:
             case Runtime.Callbacks.DTMDialog.MessageButtonsEnum.RetryCancel:
               theDefault = MessageBoxDefaultButton.Button2;
               break;
@@ -491,7 +491,7 @@ namespace OEMFDTContainer.Controls
         case Runtime.Callbacks.DTMDialog.DefaultMessageButtonsEnum.Button3:
           theDefault = MessageBoxDefaultButton.Button3;
           break;
-        case Runtime.Callbacks.DTMDialog.DefaultMessageButtonsEnum.ButtonNo:
+        case Runtime.Callbacks.DTMDialog.DefaultMessageButtonsEnum.Button4:
           theDefault = MessageBoxDefaultButton.Button2;
           break;
         case Runtime.Callbacks.DTMDialog.DefaultMessageButtonsEnum.ButtonYes:

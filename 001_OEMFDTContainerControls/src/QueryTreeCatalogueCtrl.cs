@@ -755,22 +755,22 @@ namespace OEMFDTContainer.Controls
 
          TreeNodeCollection childNodes = deviceTypeNode.Nodes;
          // Communication
-         SetDeviceTypeDataInNode(data, DtmCategory.COMMUNICATION, childNodes[0]);
+         SetDeviceTypeDataInNode(data, DtmCategory.Communication, childNodes[0]);
 
          // Gateway
-         SetDeviceTypeDataInNode(data, DtmCategory.GATEWAY, childNodes[1]);
+         SetDeviceTypeDataInNode(data, DtmCategory.Gateway, childNodes[1]);
 
          // Device
-         SetDeviceTypeDataInNode(data, DtmCategory.DEVICE, childNodes[2]);
+         SetDeviceTypeDataInNode(data, DtmCategory.Device, childNodes[2]);
 
          // Composite Device
-         SetDeviceTypeDataInNode(data, DtmCategory.COMPOSITEDEVICEDTM, childNodes[3]);
+         SetDeviceTypeDataInNode(data, DtmCategory.CompositeDeviceDTM, childNodes[3]);
 
          // Module
-         SetDeviceTypeDataInNode(data, DtmCategory.MODULE, childNodes[4]);
+         SetDeviceTypeDataInNode(data, DtmCategory.Module, childNodes[4]);
 
          // Block
-         SetDeviceTypeDataInNode(data, DtmCategory.BLOCK, childNodes[5]);
+         SetDeviceTypeDataInNode(data, DtmCategory.Block, childNodes[5]);
       }
 
       private void SetDeviceTypeInList(IEnumerable<DeviceTypeInfoEntry> info)
@@ -852,27 +852,27 @@ namespace OEMFDTContainer.Controls
          {
             switch (info.DTMType)
             {
-               case DtmCategory.COMMUNICATION:
+               case DtmCategory.Communication:
                   imageIndex = ImageCommDevice;
                   break;
 
-               case DtmCategory.DEVICE:
+               case DtmCategory.Device:
                   imageIndex = ImageFieldDevice;
                   break;
 
-               case DtmCategory.BLOCK:
+               case DtmCategory.Block:
                   imageIndex = ImageBlock;
                   break;
 
-               case DtmCategory.GATEWAY:
+               case DtmCategory.Gateway:
                   imageIndex = ImageGatewayDevice;
                   break;
 
-               case DtmCategory.MODULE:
+               case DtmCategory.Module:
                   imageIndex = ImageModuleDevice;
                   break;
 
-               case DtmCategory.COMPOSITEDEVICEDTM:
+               case DtmCategory.CompositeDeviceDTM:
                   imageIndex = ImageGatewayDevice;
                   break;
 

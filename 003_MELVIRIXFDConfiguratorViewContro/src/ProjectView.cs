@@ -4,6 +4,7 @@ using MELVIRIX.FDConfigurator.WpfControls;
 using OEMFDTContainer.Controls;
 using OEMFDTContainer.Runtime;
 using OEMFDTContainer.Runtime.Callbacks;
+using DTMDialog = OEMFDTContainer.Runtime.Callbacks.DTMDialog;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -1035,7 +1036,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
 
             switch (messageType)
             {
-                case DTMDialog.MessageTypeEnum.Caution:
+                case DTMDialog.MessageTypeEnum.Exclamation:
                     messageBoxIcon = MessageBoxIcon.Exclamation;
                     break;
 
@@ -1047,7 +1048,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                     messageBoxIcon = MessageBoxIcon.Question;
                     break;
 
-                case DTMDialog.MessageTypeEnum.Stop:
+                case DTMDialog.MessageTypeEnum.Error:
                     messageBoxIcon = MessageBoxIcon.Hand;
                     break;
             }
@@ -1115,12 +1116,12 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                     defaultBtn = MessageBoxDefaultButton.Button2;
                     break;
 
-                case DTMDialog.DefaultMessageButtonsEnum.Button1_FirstButton:
+                case DTMDialog.DefaultMessageButtonsEnum.ButtonYes:
                     // 全てのボタンの種類で、１番目のボタンを指定
                     defaultBtn = MessageBoxDefaultButton.Button1;
                     break;
 
-                case DTMDialog.DefaultMessageButtonsEnum.Button2_SecondButton:
+                case DTMDialog.DefaultMessageButtonsEnum.DefaultButton:
                     switch (buttons)
                     {
                         case DTMDialog.MessageButtonsEnum.RetryCancel:
@@ -1134,7 +1135,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                     }
                     break;
 
-                case DTMDialog.DefaultMessageButtonsEnum.ReadOnlyFlag_Down:
+                case DTMDialog.DefaultMessageButtonsEnum.SelectedButton:
                     defaultBtn = MessageBoxDefaultButton.Button1;
                     break;
             }
@@ -1160,7 +1161,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                                                     defaultBtn);
 
             // Unknown is returned for DialogResult.None or any result without a counterpart.
-            DTMDialog.ResultMessageEnum retResult = DTMDialog.ResultMessageEnum.Unknown;
+            DTMDialog.ResultMessageEnum retResult = DTMDialog.ResultMessageEnum.None;
 
             switch (dlgResult)
             {

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Fdt;
 using OEMFDTContainer.Runtime;
+using DTMCatalogData = OEMFDTContainer.Runtime.DTMCatalogData;
 
 namespace OEMFDTContainer.Controls.Misc
 {
