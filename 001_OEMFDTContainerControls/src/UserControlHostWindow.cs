@@ -1,0 +1,138 @@
+using System;
+using System.Windows.Forms;
+using OEMFDTContainer.Runtime.Callbacks;
+
+namespace OEMFDTContainer.Controls
+{
+    /// <summary>
+    /// Window the frame opens for the user interface of a DTM that comes as a .NET user control
+    /// (ProjectViewDialog.OpenWindow with extended windows). The DTM puts its user interface into
+    /// the client area with SetUserInterface.
+    /// </summary>
+    public class UserControlHostWindow : Form, IEnvironmentWindow
+    {
+        #region Fields
+
+        private readonly string m_dtmId;
+        private readonly bool m_sizable;
+        private readonly IEnvironmentWindowCallback m_callback;
+        private Control m_userInterface;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Constructor.
+        /// </summary>
+        /// <param name="dtmId">Id of the DTM whose user interface is hosted.</param>
+        /// <param name="caption">Window caption.</param>
+        /// <param name="sizable">Whether the user may resize the window.</param>
+        /// <param name="callback">The DTM's callback for events of the window.</param>
+        public UserControlHostWindow(string dtmId, string caption, bool sizable, IEnvironmentWindowCallback callback)
+        {
+            m_dtmId = dtmId;
+            m_sizable = sizable;
+            m_callback = callback;
+
+            InitializeComponent();
+
+            this.Text = caption ?? string.Empty;
+            this.FormBorderStyle = sizable ? FormBorderStyle.Sizable : FormBorderStyle.FixedSingle;
+            this.MaximizeBox = sizable;
+        }
+        #endregion
+
+        #region Properties
+
+        /// <summary>
+        /// Id of the DTM whose user interface is hosted.
+        /// </summary>
+        public string DtmId
+        {
+            get { return m_dtmId; }
+        }
+
+        public bool Sizable
+        {
+            get { return m_sizable; }
+        }
+
+        /// <summary>
+        /// The DTM's callback given to the constructor (may be null).
+        /// </summary>
+        public IEnvironmentWindowCallback Callback
+        {
+            get { return m_callback; }
+        }
+
+        /// <summary>
+        /// The hosted user interface; null until SetUserInterface.
+        /// </summary>
+        public Control UserInterface
+        {
+            get { return m_userInterface; }
+        }
+        #endregion
+
+        #region Public Methods
+
+        /// <summary>
+        /// Puts the DTM's user interface into the client area, filling it. The window takes the
+        /// control's size as its client size; a previous user interface is removed (not disposed).
+        /// Callable from any thread.
+        /// </summary>
+        /// <param name="ui">The user interface; null only removes the current one.</param>
+        public void SetUserInterface(Control ui)
+        {
+            if (InvokeRequired)
+            {
+                Invoke(new Action<Control>(SetUserInterface), ui);
+                return;
+            }
+
+            SuspendLayout();
+            try
+            {
+                if (m_userInterface != null)
+                {
+                    Controls.Remove(m_userInterface);
+                    m_userInterface = null;
+                }
+
+                if (ui != null)
+                {
+                    if (ui.Width > 0 && ui.Height > 0)
+                    {
+                        ClientSize = ui.Size;
+                    }
+                    ui.Dock = DockStyle.Fill;
+                    Controls.Add(ui);
+                    m_userInterface = ui;
+                }
+            }
+            finally
+            {
+                ResumeLayout(true);
+            }
+        }
+        #endregion
+
+        #region Layout
+
+        private void InitializeComponent()
+        {
+            this.SuspendLayout();
+            // 
+            // UserControlHostWindow
+            // 
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.None;
+            this.ClientSize = new System.Drawing.Size(600, 400);
+            this.Name = "UserControlHostWindow";
+            this.ShowIcon = false;
+            this.StartPosition = System.Windows.Forms.FormStartPosition.WindowsDefaultLocation;
+            this.ResumeLayout(false);
+        }
+        #endregion
+    }
+}
