@@ -5,6 +5,7 @@ using OEMFDTContainer.Controls;
 using OEMFDTContainer.Runtime;
 using OEMFDTContainer.Runtime.Callbacks;
 using DTMDialog = OEMFDTContainer.Runtime.Callbacks.DTMDialog;
+using RequestResult = OEMFDTContainer.Controls.ImportExportRequestResult;
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -513,8 +514,10 @@ namespace MELVIRIX.FDConfigurator.ViewControls
             this.Controls.Add(this.networkView);
 
             // Adding headerPanel again after networkView sends it to the back of the z-order, so
-            // it is docked to the top first and the Fill view takes only the area below it.
+            // it is docked to the top first and the Fill view takes only the area below it. Mono
+            // leaves a control that is added again in place, so it is sent back explicitly.
             this.Controls.Add(this.headerPanel);
+            this.headerPanel.SendToBack();
             this.headerPanel.ResumeLayout(false);
             this.headerPanel.PerformLayout();
 
