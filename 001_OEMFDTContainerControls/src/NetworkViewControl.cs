@@ -2759,8 +2759,8 @@ namespace OEMFDTContainer.Controls {
       };
 
       // The object goes on the clipboard without the copy flag, so it is not kept after the
-      // application exits.
-      System.Windows.Forms.Clipboard.SetDataObject(exportData);
+      // application exits. It is wrapped in a DataObject, as .NET does itself and Mono does not.
+      System.Windows.Forms.Clipboard.SetDataObject(new DataObject(exportData));
     }
 
     private DtmNode GetDtmNodeFromClipboard() {

@@ -28,12 +28,22 @@ namespace Fdt.Frame.ImportExport
 
         [DataMember]
         public string DtmSystemGuiLabel { get; set; }
+
+        /// <summary>The catalogue id of the DTM's device type.</summary>
+        [DataMember]
+        public string DeviceTypeId { get; set; }
+
+        /// <summary>The DTM's own data (its parameters), as the DTM writes it.</summary>
+        [DataMember]
+        public string DtmData { get; set; }
     }
 
     /// <summary>Exported data of an FDT 1.2 DTM.</summary>
     [DataContract]
     public class Fdt1DtmNode : DtmNode
     {
+        [DataMember]
+        public string DtmProgId { get; set; }
     }
 
     /// <summary>Exported data of an FDT2 DTM; TypeInfo is a Fdt.Dtm DeviceTypeInfo, BlockTypeInfo or ModuleTypeInfo.</summary>

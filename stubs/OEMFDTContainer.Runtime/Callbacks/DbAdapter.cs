@@ -6,8 +6,18 @@ using System.IO;
 
 namespace OEMFDTContainer.Runtime.Callbacks
 {
+    /// <summary>
+    /// The database adapter of the frame. Besides the record access, the runtime opens, saves and
+    /// closes the project file through it (members the adapter plug-in offers publicly).
+    /// </summary>
     public interface IDBAdapter2
     {
+        string FileName { get; }
+        ReadOnlyCollection<string> ProjectNames { get; }
+        bool Open(string databaseFile, DataAccessModeEnum dataAccessMode);
+        void Save();
+        void SaveAs(string databaseFile);
+        void Close();
         IDTMCatalogRecord2 GetDtmCatalogRecord();
         IProjectRecord2 CreateNewProjectRecord(string projectName, UserInformation userInformation);
         IProjectRecord2 GetProjectRecord(string projectName, UserInformation userInformation, DataAccessModeEnum dataAccessMode, out UserInformation[] competitiveUser);
