@@ -2085,12 +2085,14 @@ namespace OEMFDTContainer.Controls {
       var menus = result.MenuItems;
 
       var index = GetInsertionIndex(result);
-      // Count is read up front and item 0 is taken every time, because adding a MenuItem to
-      // another menu removes it from deviceMenu. The caller disposes the emptied deviceMenu.
+      // Count is read up front and item 0 is taken every time, because each MenuItem leaves
+      // deviceMenu before it is added to the other menu (.NET would remove it on Add, Mono does
+      // not). The caller disposes the emptied deviceMenu.
       var count = deviceMenu.MenuItems.Count;
 
       for (var i = 0; i < count; i++) {
         var item = deviceMenu.MenuItems[0];
+        deviceMenu.MenuItems.RemoveAt(0);
         menus.Add(index, item);
 
         // Next Insertion point...

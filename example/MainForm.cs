@@ -1,0 +1,222 @@
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using MELVIRIX.FDConfigurator.ViewControls;
+using OEMFDTContainer.Controls;
+using OEMFDTContainer.Runtime;
+using OEMFDTContainer.Runtime.Callbacks;
+using SydaRio.FdtContainer.DbAdapter;
+
+namespace FdtContainer.Example
+{
+    /// <summary>
+    /// The application's part: the database adapter, the runtime, the main environment and a main
+    /// window with ProjectView and a File menu calling what the parts offer.
+    /// </summary>
+    public class MainForm : Form, IEnvironment, IEnvironmentCommChannels
+    {
+        private readonly DBAdapter2 _adapter;
+        private readonly RuntimeFrame _frame;
+        private readonly ProjectView _projectView = new ProjectView { Dock = DockStyle.Fill };
+        private readonly string _startFile;
+        private readonly string _startProject;
+
+        public MainForm(string file, string project)
+        {
+            var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FdtContainerExample");
+            _adapter = new DBAdapter2(Path.Combine(data, "Catalog", "DtmCatalog.xml"));
+            _adapter.BulkDataPath = Path.Combine(data, "BulkData");
+            _adapter.SetSupportProjectVersion(1, 1);
+            _frame = new RuntimeFrame(_adapter, new UserInformation());
+            _frame.EnvironmentProtocols.Add(StandInProtocols.Hart);
+            _startFile = file;
+            _startProject = project;
+
+            Text = "FDT Container Example";
+            ClientSize = new System.Drawing.Size(520, 600);
+            Menu = new MainMenu(new[] { new MenuItem("&File", new[]
+            {
+                new MenuItem("&New project...", (s, e) => Run(NewProject)),
+                new MenuItem("&Open...", (s, e) => Run(() => OpenFile(AskFile(new OpenFileDialog()), null))),
+                new MenuItem("&Save", (s, e) => Run(Save)),
+                new MenuItem("Save &as...", (s, e) => Run(SaveAs)),
+                new MenuItem("&Close", (s, e) => Run(() => CloseProject())),
+                new MenuItem("&Delete project...", (s, e) => Run(DeleteProject)),
+                new MenuItem("-"),
+                new MenuItem("&Import topology...", (s, e) => Run(() => ImportExport(true))),
+                new MenuItem("&Export topology...", (s, e) => Run(() => ImportExport(false))),
+                new MenuItem("-"),
+                new MenuItem("Open in project &window...", (s, e) => Run(OpenInProjectViewDialog)),
+                new MenuItem("-"),
+                new MenuItem("E&xit", (s, e) => Close()),
+            }) });
+            Controls.Add(_projectView);
+            _projectView.Initialize(this, CultureInfo.CurrentUICulture);
+            _projectView.ShowDtmUIEvent += dtmUI => { dtmUI.Show(this); return true; };
+        }
+
+        #region IEnvironment: the main environment handed to the views
+
+        public IDBAdapter2 Database { get { return _adapter; } }
+        public IEnvironmentGui EnvironmentGui { get { return null; } }
+        public IEnvironmentCommChannels EnvironmentCommChannels { get { return this; } }
+        public IMultiUserEnvironment MultiUserEnvironment { get { return null; } }
+        public IDTMCallbackInterceptor CallbackInterceptor { get { return null; } }
+        public IClrExtensionManager ClrExtensionManager { get { return null; } }
+        public ICustomBusAddressProvider CustomBusAddressProvider { get { return null; } }
+
+        #endregion
+
+        protected override void OnLoad(EventArgs e)
+        {
+            base.OnLoad(e);
+            if (_startFile != null)
+                Run(() => OpenFile(_startFile, _startProject));
+        }
+
+        protected override void OnFormClosing(FormClosingEventArgs e)
+        {
+            e.Cancel = !CloseProject();
+            base.OnFormClosing(e);
+        }
+
+        /// <summary>A new project in the open file, or in memory until Save As when no file is open.</summary>
+        private void NewProject()
+        {
+            var name = Ask("New project", "Project name:", null);
+            if (string.IsNullOrEmpty(name) || !CloseProject(false))
+                return;
+            _projectView.OpenProject(_frame.CreateProject(name), _frame);
+        }
+
+        private void OpenFile(string file, string project)
+        {
+            if (file == null || !CloseProject(true))
+                return;
+            var state = DBAdapter2.CheckProjectFile(file);
+            if (state == ProjectFileState.Invalid || !_frame.OpenFile(file, state == ProjectFileState.ReadOnly ? DataAccessModeEnum.ReadOnly : DataAccessModeEnum.Exclusive))
+            {
+                MessageBox.Show(this, "'" + file + "' is no project file.", Text);
+                return;
+            }
+            project = project ?? (_frame.ProjectNames.Count == 1 ? _frame.ProjectNames[0] : Ask("Open project", "Project:", _frame.ProjectNames));
+            if (!string.IsNullOrEmpty(project))
+                _projectView.OpenProject(_frame.OpenProject(project), _frame);
+        }
+
+        private void Save()
+        {
+            if (_projectView.FrameProject == null)
+                return;
+            if (_frame.FileName == null)
+                SaveAs();
+            else
+                _projectView.SaveProject();
+        }
+
+        private void SaveAs()
+        {
+            var file = _projectView.FrameProject == null ? null : AskFile(new SaveFileDialog());
+            if (file == null)
+                return;
+            // The new file gets what was saved; the project then writes its changes into it.
+            _frame.SaveFileAs(file);
+            _projectView.SaveProject();
+        }
+
+        /// <summary>Closes the project (ProjectView asks whether to save it) and, with closeFile, the file.</summary>
+        private bool CloseProject(bool closeFile = true)
+        {
+            if (_projectView.CloseProject() != OEMFDTContainer.Controls.ImportExportRequestResult.Success)
+                return false;
+            if (closeFile && _frame.FileName != null)
+                _frame.CloseFile();
+            return true;
+        }
+
+        private void DeleteProject()
+        {
+            var name = _frame.FileName == null ? null : Ask("Delete project", "Project:", _frame.ProjectNames);
+            if (string.IsNullOrEmpty(name) || (_projectView.ProjectName == name && !CloseProject(false)))
+                return;
+            _frame.DeleteProject(name);
+            _frame.SaveFile();
+        }
+
+        private void ImportExport(bool import)
+        {
+            if (_projectView.FrameProject == null)
+                return;
+            var file = AskFile(import ? (FileDialog)new OpenFileDialog() : new SaveFileDialog(), "Topology files (*.xml)|*.xml");
+            if (file == null)
+                return;
+            var texts = new Dictionary<string, string>
+            {
+                { "ImportFuncName", "Import" }, { "ExportFuncName", "Export" }, { "ImportExportProgressTitle", "{0} topology" },
+                { "ImportProgressValue", "Imported {0} of {1}" }, { "ExportProgressValue", "Exported {0} of {1}" }, { "CancelButton", "Cancel" },
+                { "ImportCompleteMessage", "The topology was imported." }, { "ExportCompleteMessage", "The topology was exported." },
+                { "ImportErrNothingDTM", "The file holds no DTM." }, { "ImportErrExceedMax", "The file holds too many DTMs." },
+                { "dtmExceptionMessageFormat", "{0} error: {1}" }, { "ProductName", Text },
+            };
+            if (import)
+                _projectView.Import(file, texts);
+            else
+                _projectView.Export(file, texts);
+        }
+
+        private void OpenInProjectViewDialog()
+        {
+            var name = _projectView.ProjectName;
+            if (name == null || !CloseProject(false))
+                return;
+            using (var dialog = new ProjectViewDialog(this, true))
+            using (var template = new StreamReader(typeof(ProjectView).Assembly.GetManifestResourceStream("MELVIRIX.FDConfigurator.ViewControls.Resources.DtmMenuTemplate.xml")))
+            {
+                dialog.OpenProject(_frame.OpenProject(name), _frame, name, template.ReadToEnd());
+                dialog.ShowDialog(this);
+            }
+            _projectView.OpenProject(_frame.OpenProject(name), _frame);
+        }
+
+        private void Run(Action action)
+        {
+            try
+            {
+                action();
+            }
+            catch (Exception ex)
+            {
+                ExceptionDialog.Show(ex, this);
+            }
+        }
+
+        private string AskFile(FileDialog dialog, string filter = "Project files (*.sdf)|*.sdf")
+        {
+            using (dialog)
+            {
+                dialog.Filter = filter;
+                return dialog.ShowDialog(this) == DialogResult.OK ? dialog.FileName : null;
+            }
+        }
+
+        /// <summary>Asks for a text, or for one of the choices when there are any.</summary>
+        private string Ask(string title, string label, IEnumerable<string> choices)
+        {
+            using (var form = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, ClientSize = new System.Drawing.Size(300, 90), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false })
+            {
+                var box = new ComboBox { Left = 10, Top = 30, Width = 280, DropDownStyle = choices == null ? ComboBoxStyle.Simple : ComboBoxStyle.DropDownList };
+                if (choices != null)
+                    box.Items.AddRange(choices.Cast<object>().ToArray());
+                var ok = new Button { Text = "OK", Left = 130, Top = 60, DialogResult = DialogResult.OK };
+                var cancel = new Button { Text = "Cancel", Left = 215, Top = 60, DialogResult = DialogResult.Cancel };
+                form.Controls.AddRange(new Control[] { new Label { Text = label, Left = 10, Top = 8, Width = 280 }, box, ok, cancel });
+                form.AcceptButton = ok;
+                form.CancelButton = cancel;
+                return form.ShowDialog(this) == DialogResult.OK ? box.Text : null;
+            }
+        }
+    }
+}
