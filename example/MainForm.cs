@@ -207,7 +207,7 @@ namespace FdtContainer.Example
         {
             using (var form = new Form { Text = title, FormBorderStyle = FormBorderStyle.FixedDialog, ClientSize = new System.Drawing.Size(300, 90), StartPosition = FormStartPosition.CenterParent, MinimizeBox = false, MaximizeBox = false })
             {
-                var box = new ComboBox { Left = 10, Top = 30, Width = 280, DropDownStyle = choices == null ? ComboBoxStyle.Simple : ComboBoxStyle.DropDownList };
+                var box = new ComboBox { Left = 10, Top = 30, Width = 280, DropDownStyle = choices == null ? ComboBoxStyle.DropDown : ComboBoxStyle.DropDownList };
                 if (choices != null)
                     box.Items.AddRange(choices.Cast<object>().ToArray());
                 var ok = new Button { Text = "OK", Left = 130, Top = 60, DialogResult = DialogResult.OK };
