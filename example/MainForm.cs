@@ -89,7 +89,7 @@ namespace FdtContainer.Example
             var name = Ask("New project", "Project name:", null);
             if (string.IsNullOrEmpty(name) || !CloseProject(false))
                 return;
-            _projectView.OpenProject(_frame.CreateProject(name), _frame);
+            Show(_frame.CreateProject(name));
         }
 
         private void OpenFile(string file, string project)
@@ -104,7 +104,7 @@ namespace FdtContainer.Example
             }
             project = project ?? (_frame.ProjectNames.Count == 1 ? _frame.ProjectNames[0] : Ask("Open project", "Project:", _frame.ProjectNames));
             if (!string.IsNullOrEmpty(project))
-                _projectView.OpenProject(_frame.OpenProject(project), _frame);
+                Show(_frame.OpenProject(project));
         }
 
         private void Save()
@@ -178,7 +178,21 @@ namespace FdtContainer.Example
                 dialog.OpenProject(_frame.OpenProject(name), _frame, name, template.ReadToEnd());
                 dialog.ShowDialog(this);
             }
-            _projectView.OpenProject(_frame.OpenProject(name), _frame);
+            Show(_frame.OpenProject(name));
+        }
+
+        /// <summary>Opens the project in ProjectView; a project the view could not open is released.</summary>
+        private void Show(IFrameProject project)
+        {
+            try
+            {
+                _projectView.OpenProject(project, _frame);
+            }
+            catch
+            {
+                project.DisposeRequest(true);
+                throw;
+            }
         }
 
         private void Run(Action action)
