@@ -16,19 +16,23 @@ namespace FdtContainer.Example
     /// The application's part: the database adapter, the runtime, the main environment and a main
     /// window with ProjectView and a File menu calling what the parts offer.
     /// </summary>
-    public class MainForm : Form, IEnvironment, IEnvironmentCommChannels
+    public class MainForm : Form, IEnvironment, IEnvironmentCommChannels, IHelpContextMap
     {
         private readonly DBAdapter2 _adapter;
         private readonly RuntimeFrame _frame;
         private readonly ProjectView _projectView = new ProjectView { Dock = DockStyle.Fill };
+        private readonly QueryTreeCatalogueCtrl _queryTree = new QueryTreeCatalogueCtrl { Dock = DockStyle.Fill };
+        private readonly DTMCatalogCtrl _queryCombo = new DTMCatalogCtrl { Dock = DockStyle.Fill };
+        private readonly Dictionary<string, string> _helpContexts = new Dictionary<string, string>();
+        private readonly string _data;
         private readonly string _startFile;
         private readonly string _startProject;
 
         public MainForm(string file, string project)
         {
-            var data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FdtContainerExample");
-            _adapter = new DBAdapter2(Path.Combine(data, "Catalog", "DtmCatalog.xml"));
-            _adapter.BulkDataPath = Path.Combine(data, "BulkData");
+            _data = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "FdtContainerExample");
+            _adapter = new DBAdapter2(Path.Combine(_data, "Catalog", "DtmCatalog.xml"));
+            _adapter.BulkDataPath = Path.Combine(_data, "BulkData");
             _adapter.SetSupportProjectVersion(1, 1);
             _frame = new RuntimeFrame(_adapter, new UserInformation());
             _frame.EnvironmentProtocols.Add(StandInProtocols.Hart);
@@ -36,7 +40,7 @@ namespace FdtContainer.Example
             _startProject = project;
 
             Text = "FDT Container Example";
-            ClientSize = new System.Drawing.Size(520, 600);
+            ClientSize = new System.Drawing.Size(980, 600);
             Menu = new MainMenu(new[] { new MenuItem("&File", new[]
             {
                 new MenuItem("&New project...", (s, e) => Run(NewProject)),
@@ -52,8 +56,33 @@ namespace FdtContainer.Example
                 new MenuItem("Open in project &window...", (s, e) => Run(OpenInProjectViewDialog)),
                 new MenuItem("-"),
                 new MenuItem("E&xit", (s, e) => Close()),
+            }), new MenuItem("&Help", new[]
+            {
+                new MenuItem("Send &error report...", (s, e) => Run(SendErrorReport)),
             }) });
-            Controls.Add(_projectView);
+
+            // The DTM catalogue beside the project view, by query tree and by query combo.
+            var catalog = _frame.GetDTMCatalog(DataAccessModeEnum.ReadOnly, null);
+            IDTMCatalogueControl queryTree = _queryTree;
+            queryTree.Initialise();
+            queryTree.SetDtmCatalogue(catalog);
+            queryTree.SetQueryResultsListContextMenu(new ContextMenu(new[] { new MenuItem("&Properties...", (s, e) => Run(ShowDeviceTypeProperties)) }));
+            _queryCombo.SetDataControl(catalog, null, CultureInfo.CurrentUICulture);
+            _queryCombo.HandleCreated += (s, e) => _queryCombo.FillQueryType();
+            var tabs = new TabControl { Dock = DockStyle.Fill };
+            tabs.TabPages.Add(new TabPage("Catalogue") { Controls = { _queryTree } });
+            tabs.TabPages.Add(new TabPage("Query") { Controls = { _queryCombo } });
+            var split = new SplitContainer { Dock = DockStyle.Fill };
+            split.Panel1.Controls.Add(tabs);
+            split.Panel2.Controls.Add(_projectView);
+            Controls.Add(split);
+            Load += (s, e) => split.SplitterDistance = 500;
+
+            // Context help of the dialogs: their names map onto topics of the example's help page.
+            foreach (var dialog in new[] { "DTMSelectionDialog", "DTMChannelSelectionDialog", "DTMChannelDisplayDialog", "ProjectPropertiesDialog" })
+                _helpContexts[dialog] = dialog;
+            UtilityManager.SetHelpData(Path.Combine(Path.GetDirectoryName(typeof(MainForm).Assembly.Location), "Help", "FdtContainerExample.html"), this);
+
             _projectView.Initialize(this, CultureInfo.CurrentUICulture);
             _projectView.ShowDtmUIEvent += dtmUI => { dtmUI.Show(this); return true; };
         }
@@ -67,6 +96,21 @@ namespace FdtContainer.Example
         public IDTMCallbackInterceptor CallbackInterceptor { get { return null; } }
         public IClrExtensionManager ClrExtensionManager { get { return null; } }
         public ICustomBusAddressProvider CustomBusAddressProvider { get { return null; } }
+
+        #endregion
+
+        #region IHelpContextMap: help topics of the dialogs
+
+        public string GetContextId(string objectType)
+        {
+            string id;
+            return objectType != null && _helpContexts.TryGetValue(objectType, out id) ? id : null;
+        }
+
+        public void SetContextId(string objectType, string contextID)
+        {
+            _helpContexts[objectType] = contextID;
+        }
 
         #endregion
 
@@ -193,6 +237,25 @@ namespace FdtContainer.Example
                 project.DisposeRequest(true);
                 throw;
             }
+        }
+
+        private void ShowDeviceTypeProperties()
+        {
+            var entry = ((IDTMCatalogueControl)_queryTree).GetCurrentlySelectedDevice();
+            if (entry != null)
+                ((IPropertiesManager)new DialogPropertiesManager()).DisplayDeviceProperties(true, entry, this);
+        }
+
+        /// <summary>Mails an error report with the open project file through the reporter.</summary>
+        private void SendErrorReport()
+        {
+            var text = Ask("Send error report", "What went wrong?", null);
+            if (text == null)
+                return;
+            var reporter = new Reporter(true);
+            reporter.SetInformations(Text + " " + typeof(MainForm).Assembly.GetName().Version, Path.Combine(_data, "ErrorReport.txt"));
+            var attachments = _frame.FileName == null ? new string[0] : new[] { _frame.FileName };
+            MessageBox.Show(this, reporter.Send(text, attachments) ? "The error report was sent." : "The error report was not sent.", Text);
         }
 
         private void Run(Action action)

@@ -211,21 +211,16 @@ namespace OEMFDTContainer.Controls
 
                 if (eventHandler != null)
                 {
-                    IAsyncResult res = null;
-
                     try
                     {
-                        // EndInvoke waits until the queued SetRowDataInTree call has run, so the
-                        // outer finally only selects the first node after the tree is filled.
-                        res = m_treeSelection.BeginInvoke(eventHandler, new object[] { this, selectionIndex });
+                        // Invoke runs SetRowDataInTree on this (the UI) thread before it returns, so
+                        // the outer finally only selects the first node after the tree is filled.
+                        // (A BeginInvoke ended by EndInvoke on the UI thread never returns on Mono.)
+                        m_treeSelection.Invoke(eventHandler, new object[] { this, selectionIndex });
                     }
                     catch (Exception ex)
                     {
                         DisplayError(ex);
-                    }
-                    finally
-                    {
-                        m_treeSelection.EndInvoke(res);
                     }
                 }
             }
@@ -321,16 +316,7 @@ namespace OEMFDTContainer.Controls
                     m_listViewDeviceType.BeginUpdate();
                     m_listViewDeviceType.Items.Clear();
 
-                    IAsyncResult res = null;
-
-                    try
-                    {
-                        res = m_listViewDeviceType.BeginInvoke(eventHandler, new object[] { this, deviceTypeInfo });
-                    }
-                    finally
-                    {
-                        m_listViewDeviceType.EndInvoke(res);
-                    }
+                    m_listViewDeviceType.Invoke(eventHandler, new object[] { this, deviceTypeInfo });
                 }
                 finally
                 {
