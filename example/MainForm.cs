@@ -127,13 +127,20 @@ namespace FdtContainer.Example
             base.OnFormClosing(e);
         }
 
+        /// <summary>The temporary files named by cooperation values of the command line go when the example ends.</summary>
+        protected override void OnFormClosed(FormClosedEventArgs e)
+        {
+            base.OnFormClosed(e);
+            new DTMSetExecuteCooperateParam().DeleteExecuteCooperateFiles();
+        }
+
         /// <summary>A new project in the open file, or in memory until Save As when no file is open.</summary>
         private void NewProject()
         {
             var name = Ask("New project", "Project name:", null);
             if (string.IsNullOrEmpty(name) || !CloseProject(false))
                 return;
-            Show(_frame.CreateProject(name));
+            Show(_frame.CreateProject(name, _projectView));
         }
 
         private void OpenFile(string file, string project)
@@ -148,7 +155,7 @@ namespace FdtContainer.Example
             }
             project = project ?? (_frame.ProjectNames.Count == 1 ? _frame.ProjectNames[0] : Ask("Open project", "Project:", _frame.ProjectNames));
             if (!string.IsNullOrEmpty(project))
-                Show(_frame.OpenProject(project));
+                Show(_frame.OpenProject(project, _projectView));
         }
 
         private void Save()
@@ -219,10 +226,10 @@ namespace FdtContainer.Example
             using (var dialog = new ProjectViewDialog(this, true))
             using (var template = new StreamReader(typeof(ProjectView).Assembly.GetManifestResourceStream("MELVIRIX.FDConfigurator.ViewControls.Resources.DtmMenuTemplate.xml")))
             {
-                dialog.OpenProject(_frame.OpenProject(name), _frame, name, template.ReadToEnd());
+                dialog.OpenProject(_frame.OpenProject(name, dialog), _frame, name, template.ReadToEnd());
                 dialog.ShowDialog(this);
             }
-            Show(_frame.OpenProject(name));
+            Show(_frame.OpenProject(name, _projectView));
         }
 
         /// <summary>Opens the project in ProjectView; a project the view could not open is released.</summary>

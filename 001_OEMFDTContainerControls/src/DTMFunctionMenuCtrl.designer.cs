@@ -720,7 +720,7 @@ namespace OEMFDTContainer.Controls
         /// Remove submenus without attached functions
         /// </summary>
         /// <param name="menu">Menu in the current iteration</param>
-        /// <returns>true if the menu passed was made submenu or marked invisble</returns>
+        /// <returns>true if the menu passed is an item without items, or all its items are hidden</returns>
         Boolean RemoveUnnecessarySubmenus(Menu menu)
         {
             for (int i = 0; i < menu.MenuItems.Count; i++)
@@ -740,17 +740,18 @@ namespace OEMFDTContainer.Controls
             }
 
             // Invisble the menu if all items are invisble and return flag that we're invisble or empty
+            // (separators count as invisible: a submenu left with separators only is empty)
             var hiddenCount = 0;
             var menuItems = menu.MenuItems;
             foreach (MenuItem menuItem in menuItems)
             {
-                if (!menuItem.Visible)
+                if (!menuItem.Visible || menuItem.Text == "-")
                 {
                     hiddenCount++;
                 }
             }
 
-            return menuItems.Count == 0 ? !(menu is DTMMenuItem) : hiddenCount == menuItems.Count;
+            return menuItems.Count == 0 ? menu is DTMMenuItem : hiddenCount == menuItems.Count;
         }
 
         #endregion

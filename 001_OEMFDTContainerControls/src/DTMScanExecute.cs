@@ -251,7 +251,7 @@ namespace OEMFDTContainer.Controls
 
                 // weight0 is the best match count so far, weight1 its position bitmask, and
                 // deviceBuff the device type that holds them.
-                int weight0 = -1;
+                int weight0 = 0;
                 int weight1 = 0;
                 DTMCatalogData.DeviceTypeInfoEntry deviceBuff = null;
 
@@ -303,9 +303,9 @@ namespace OEMFDTContainer.Controls
                         }
 
                         // A higher match count always wins; the bitmask only breaks ties. Because
-                        // weight0 starts at -1, the first readable catalog identification is taken
-                        // even with zero matches, so deviceBuff stays null only when no catalog
-                        // identification could be read at all.
+                        // weight0 starts at 0, a catalog identification is taken only when at least
+                        // one value matches, so deviceBuff stays null for a device no catalog
+                        // identification matches at all.
                         if (weight0 < weight)
                         {
                             weight0 = weight;
@@ -331,8 +331,8 @@ namespace OEMFDTContainer.Controls
                 }
                 else
                 {
-                    // Set only when the catalog offered no readable identification for this
-                    // protocol. A weak match still counts as registered.
+                    // Set when no catalog identification of this protocol matches the device in
+                    // any value. A weak match still counts as registered.
                     this.UnregisterdInCatalogDeviceScanned = true;
                 }
             }
@@ -373,7 +373,7 @@ namespace OEMFDTContainer.Controls
                     continue;
                 }
 
-                int weight0 = -1;
+                int weight0 = 0;
                 int weight1 = 0;
                 DTMCatalogData.DeviceTypeInfoEntry deviceBuff = null;
 

@@ -103,7 +103,8 @@ namespace OEMFDTContainer.Controls
 		}
 
 		/// <summary>
-		/// An empty argument is never a tag, so it is stored as a bare value.
+		/// An empty argument is never a tag, so it is stored as a bare value. Neither is an
+		/// argument with a further "/", an absolute path where "/" is the root (Mono on Unix).
 		/// </summary>
 		private bool IsTagParameter(String param)
 		{
@@ -111,7 +112,7 @@ namespace OEMFDTContainer.Controls
 			bool isTagParameter = false;
 			if (0 < param.Length)
 			{
-				isTagParameter = ( "/" == param.Substring(0, 1) );
+				isTagParameter = ( "/" == param.Substring(0, 1) ) && param.IndexOf('/', 1) < 0;
 			}
 			return isTagParameter;
 		}

@@ -2456,13 +2456,19 @@ namespace OEMFDTContainer.Controls {
         Cursor.Current = Cursors.WaitCursor;
         try {
           using (var dtmProxy = networkNode.DtmProxy) {
+            // The standard items are set up before they are copied into the node menu: .NET's
+            // MergeMenu links each copy to its item, Mono's copies are independent of it.
+            CustomizeAdditionalDocumentationMenu(networkNode.DtmItem, m_dtmNodeContextMenu);
+            CustomizeNodeMenu(dtmProxy, m_dtmNodeContextMenu);
             ContextMenu nodeMenu;
             using (var deviceMenu = GetMenuFromDevice(dtmProxy)) {
+              // While an action runs, the DTM's items are disabled as well, like the standard ones.
+              if (dtmProxy.DTMState == DTMStateEnum.ActionEventActive) {
+                this.EnableAllMenuItems(false, deviceMenu);
+              }
               nodeMenu = InsertDeviceMenuToStandardMenu(deviceMenu);
             }
 
-            CustomizeNodeMenu(dtmProxy, nodeMenu);
-            CustomizeAdditionalDocumentationMenu(networkNode.DtmItem, nodeMenu);
             m_networkView.ContextMenu = nodeMenu;
           }
         }
@@ -2520,6 +2526,8 @@ namespace OEMFDTContainer.Controls {
 
       this.m_nodeMenuDocuSeparator.Visible = hasHelpInfo;
       this.m_nodeMenuDocumentation.Visible = hasHelpInfo;
+      // Enabled again after an action disabled all items (CustomizeNodeMenu, which runs after this).
+      this.m_nodeMenuDocumentation.Enabled = hasHelpInfo;
 
       this.m_nodeMenuDocumentation.MenuItems.Clear();
       if (hasHelpInfo) {

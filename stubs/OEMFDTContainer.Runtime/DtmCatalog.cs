@@ -157,7 +157,7 @@ namespace OEMFDTContainer.Runtime
                 DTMType = (DtmCategory)Enum.Parse(typeof(DtmCategory), type, true),
                 DeviceIcon = icon,
                 FDTXml = (string)element.Element("FdtXml"),
-                HelpInfos = element.Elements("Help").Select(h => Help((string)h.Attribute("label"), (string)h.Attribute("document"))).ToArray(),
+                HelpInfos = element.Elements("Help").Select(h => Help((string)h.Attribute("label"), (string)h.Attribute("document"), id)).ToArray(),
             };
             entry.DTM = Dtm(element, fdtVersion, entry);
             entry.Classifications = element.Elements("Classification").Select(c => Classification((string)c, entry)).ToArray();
@@ -180,13 +180,13 @@ namespace OEMFDTContainer.Runtime
             dtmType.DeviceTypes = dtmType.DeviceTypes.Concat(new[] { entry }).ToArray();
         }
 
-        private static HelpInfo Help(string label, string document)
+        /// <summary>A help entry of a type: clicking it opens the document (a window with the type's data sheet).</summary>
+        private static HelpInfo Help(string label, string document, string typeId)
         {
-            // Opening documents belongs to the DTM user interfaces, which the stand-in does not have.
             return new HelpInfo
             {
                 Label = label,
-                HandleEvent = (sender, e) => Trace.WriteLine("Stand-in runtime: document requested: " + document),
+                HandleEvent = (sender, e) => StandInDocument.Open(label, document, StandInDtmTypes.Find(typeId)),
             };
         }
 

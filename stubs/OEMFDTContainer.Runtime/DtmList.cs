@@ -90,8 +90,9 @@ namespace OEMFDTContainer.Runtime
         }
 
         /// <summary>
-        /// Removes the DTM. Without force it is refused while the DTM is online or still in the
-        /// topology; with force the DTM goes offline and leaves the topology first.
+        /// Removes the DTM. Without force it is refused while the DTM is online, has a user interface
+        /// open or is still in the topology; with force the DTM goes offline, its user interfaces
+        /// close and it leaves the topology first.
         /// </summary>
         public void RemoveDTM(string dtmId, bool force)
         {
@@ -101,7 +102,12 @@ namespace OEMFDTContainer.Runtime
             if (dtm.State >= DTMStateEnum.Online)
             {
                 if (!force) throw new InvalidDTMStateException("The DTM '" + dtm.Tag + "' is online.");
-                dtm.SetState(DTMStateEnum.Offline);
+                dtm.GoOffline(true);
+            }
+            if (dtm.IsGuiOpened)
+            {
+                if (!force) throw new DTMDeleteException("A user interface of the DTM '" + dtm.Tag + "' is open.");
+                dtm.CloseUis(true);
             }
             if (_project.TopologyModel.AllNodes.Contains(dtm.Id))
             {

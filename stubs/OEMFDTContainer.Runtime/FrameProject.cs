@@ -42,6 +42,8 @@ namespace OEMFDTContainer.Runtime
         }
 
         public RuntimeFrame Frame { get; private set; }
+        /// <summary>The environment the project's DTMs open their user interfaces in (null: none).</summary>
+        public IEnvironment Environment { get; set; }
         public DtmList DtmList { get; private set; }
         public ProjectTopology TopologyModel { get; private set; }
         /// <summary>Set when DTMs left the list since the last save.</summary>
@@ -156,16 +158,22 @@ namespace OEMFDTContainer.Runtime
         }
 
         /// <summary>
-        /// Closes the project: releases its record (a created project that was never saved is deleted
-        /// from the adapter again). Refused while a DTM is online, unless forced (the DTMs then go offline).
+        /// Closes the project: the DTMs' user interfaces close and the record is released (a created
+        /// project that was never saved is deleted from the adapter again). Refused while a DTM is
+        /// online or one of its user interfaces stays open (see StandInDtm.CloseUis), unless forced
+        /// (the DTMs then go offline and their user interfaces close).
         /// </summary>
         public void DisposeRequest(bool force)
         {
             if (_disposed) return;
-            var busy = _loaded ? DtmList.All.Where(d => d.State >= DTMStateEnum.Online).ToArray() : new StandInDtm[0];
+            var dtms = _loaded ? DtmList.All : new StandInDtm[0];
+            var busy = dtms.Where(d => d.State >= DTMStateEnum.Online).ToArray();
             if (busy.Length > 0 && !force)
                 throw new InvalidDTMStateException("The DTM '" + busy[0].Tag + "' is online; the project cannot be closed.");
-            foreach (var dtm in busy) dtm.SetState(DTMStateEnum.Offline);
+            var open = dtms.FirstOrDefault(d => !d.CloseUis(force));
+            if (open != null)
+                throw new InvalidDTMStateException("A user interface of the DTM '" + open.Tag + "' did not close; the project cannot be closed.");
+            foreach (var dtm in busy) dtm.GoOffline(true);
             _disposed = true;
             try
             {

@@ -241,6 +241,13 @@ namespace OEMFDTContainer.Runtime
             }
         }
 
+        /// <summary>The environment channel a DTM hangs on: its parent, or for a DTM at the root the one whose protocol it speaks.</summary>
+        internal EnvironmentChannelNode EnvironmentChannel(string parentId, TypeInfoProvider typeInfo)
+        {
+            if (parentId != null) return Find(parentId) as EnvironmentChannelNode;
+            return _environment.FirstOrDefault(e => Fits(typeInfo, e.Protocol.ProtocolId));
+        }
+
         internal ITopologyNode[] ChildrenOf(string nodeId)
         {
             lock (_sync) return _nodes.Where(n => n.LinkTo(nodeId) != null).Cast<ITopologyNode>().ToArray();

@@ -19,6 +19,7 @@ namespace OEMFDTContainer.Runtime
     public class RuntimeFrame : IRuntimeFrame
     {
         private readonly List<FrameProject> _projects = new List<FrameProject>();
+        private readonly Dictionary<string, StandInBus> _buses = new Dictionary<string, StandInBus>(StringComparer.OrdinalIgnoreCase);
         private DtmCatalogData _catalog;
         private DtmCatalogData _installedTypes;
         private bool _fileOpen;
@@ -101,31 +102,39 @@ namespace OEMFDTContainer.Runtime
             FileAccessMode = DataAccessModeEnum.ReadOnly;
         }
 
-        /// <summary>A new, empty project; it reaches the file with SaveProject and SaveFile (or SaveFileAs).</summary>
-        public IFrameProject CreateProject(string projectName)
+        /// <summary>
+        /// A new, empty project; it reaches the file with SaveProject and SaveFile (or SaveFileAs).
+        /// The environment (the view the project is shown in: ProjectView, ProjectViewDialog) is what
+        /// the project's DTMs ask for windows, dialogs and message boxes; without one they open none.
+        /// </summary>
+        public IFrameProject CreateProject(string projectName, IEnvironment environment = null)
         {
             if (_fileOpen && !IsFileWritable)
                 throw new InvalidDataAccessModeException("The project file is open read-only; no project can be created in it.");
             var record = Database.CreateNewProjectRecord(projectName, User);
-            return Add(new FrameProject(this, record, DataAccessModeEnum.ReadWrite, true));
+            return Add(new FrameProject(this, record, DataAccessModeEnum.ReadWrite, true) { Environment = environment });
         }
 
         /// <summary>Opens a project of the file, for writing when the file and the adapter allow it, else read-only.</summary>
-        public IFrameProject OpenProject(string projectName)
+        public IFrameProject OpenProject(string projectName, IEnvironment environment = null)
         {
-            return OpenProject(projectName, IsFileWritable ? DataAccessModeEnum.ReadWrite : DataAccessModeEnum.ReadOnly);
+            return OpenProject(projectName, IsFileWritable ? DataAccessModeEnum.ReadWrite : DataAccessModeEnum.ReadOnly, environment);
         }
 
         /// <summary>
         /// Opens a project of the file. When writing is asked for but refused (read-only file, or the
         /// project's write record is taken) it is opened read-only; while another user writes the
         /// project the adapter refuses even that (DBAdapterRecordAccessException). A project the
-        /// frame already has open is returned as it is.
+        /// frame already has open is returned as it is (with the environment, when one is given).
         /// </summary>
-        public IFrameProject OpenProject(string projectName, DataAccessModeEnum accessMode)
+        public IFrameProject OpenProject(string projectName, DataAccessModeEnum accessMode, IEnvironment environment = null)
         {
             var open = _projects.FirstOrDefault(p => p.ProjectName == projectName);
-            if (open != null) return open;
+            if (open != null)
+            {
+                if (environment != null) open.Environment = environment;
+                return open;
+            }
             UserInformation[] competitors = null;
             IProjectRecord2 record = null;
             var mode = DataAccessModeEnum.ReadOnly;
@@ -141,7 +150,7 @@ namespace OEMFDTContainer.Runtime
                 throw new DBAdapterRecordAccessException("The project '" + projectName + "' could not be opened"
                     + (holders ? ": another user has it open for writing." : "."));
             }
-            return Add(new FrameProject(this, record, mode, false));
+            return Add(new FrameProject(this, record, mode, false) { Environment = environment });
         }
 
         /// <summary>Deletes a project that is not open; saved projects leave the file with the next SaveFile.</summary>
@@ -185,6 +194,20 @@ namespace OEMFDTContainer.Runtime
                 Classifications = new Fdt.Dtm.DeviceClassification[0], HelpInfos = new HelpInfo[0],
                 RequiredProtocols = new Fdt.BusCategory[0], SupportedProtocols = new Fdt.BusCategory[0],
             };
+        }
+
+        /// <summary>
+        /// The bus behind a channel (key: parent DTM or environment node id and channel id), made
+        /// when first asked for and kept while the frame runs: the devices on it keep their values.
+        /// </summary>
+        internal StandInBus Bus(string key, Func<StandInBus> create)
+        {
+            lock (_buses)
+            {
+                StandInBus bus;
+                if (!_buses.TryGetValue(key, out bus)) _buses[key] = bus = create();
+                return bus;
+            }
         }
 
         internal void SaveFileAfterProjectSave()

@@ -3,8 +3,10 @@ using System;
 using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
+using System.Runtime.Remoting;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Text;
-using System.Threading;
 using System.Xml.Linq;
 using Fdt;
 using Fdt.Communication;
@@ -15,10 +17,11 @@ using OEMFDTContainer.Runtime.Exceptions;
 namespace OEMFDTContainer.Runtime
 {
     /// <summary>
-    /// One DTM instance of a project: id, TAG, type, state and parameters (name to value). It has no
-    /// device behind it: going online, transfers and scans only change its state and raise events.
+    /// One DTM instance of a project: id, TAG, type, state and parameters (name to value). Its
+    /// behaviour (going online to its device, transfers, functions and user interfaces, scans) is
+    /// in StandInDtmBehaviour.cs.
     /// </summary>
-    internal sealed class StandInDtm
+    internal sealed partial class StandInDtm
     {
         private static readonly XNamespace Fdt = "x-schema:FDTDataTypesSchema.xml";
 
@@ -79,12 +82,19 @@ namespace OEMFDTContainer.Runtime
             Raise(e => e.OnDTMChanged(this, Id));
         }
 
-        public void SetParameters(IDictionary<string, string> values)
+        /// <summary>
+        /// Takes the values (refused in a read-only project); when one differs, the DTM is changed
+        /// (DTMParameterChanged) and its other open parameter windows are synchronised.
+        /// </summary>
+        public void SetParameters(IDictionary<string, string> values, object source = null)
         {
             Project.CheckWritable();
-            foreach (var value in values) Parameters[value.Key] = value.Value;
+            var changed = values.Where(v => { string old; return !Parameters.TryGetValue(v.Key, out old) || old != v.Value; }).ToList();
+            if (changed.Count == 0) return;
+            foreach (var value in changed) Parameters[value.Key] = value.Value;
             Dirty = true;
             Raise(e => e.OnDTMParameterChanged(this, Id));
+            SynchroniseUis(source);
         }
 
         public IDTMProxy Open()
@@ -114,6 +124,16 @@ namespace OEMFDTContainer.Runtime
             return result;
         }
 
+        /// <summary>The DTM's information for IDtmInformation.GetInformation (FDT 1.2 DTM information XML).</summary>
+        public string InformationXml()
+        {
+            XNamespace info = "x-schema:DTMInformationSchema.xml";
+            return new XElement("FDT", new XAttribute(XNamespace.Xmlns + "fdt", Fdt), new XAttribute(XNamespace.Xmlns + "info", info),
+                new XElement(info + "DtmInfo", new XElement(Fdt + "VersionInformation", new XAttribute("name", Type.DtmName),
+                    new XAttribute("vendor", Type.DtmVendor), new XAttribute("version", Type.DtmVersion), new XAttribute("date", Type.Date))))
+                .ToString(SaveOptions.DisableFormatting);
+        }
+
         /// <summary>The DTM record's custom attributes: type id and TAG.</summary>
         public string RecordAttributes()
         {
@@ -127,9 +147,9 @@ namespace OEMFDTContainer.Runtime
     }
 
     /// <summary>
-    /// An opened stand-in DTM. Besides the FDT proxy members it gives plain access to the DTM's
-    /// parameters (what a DTM user interface would edit). Functions and user interfaces are not
-    /// there yet: the function list is empty and executing a function does nothing.
+    /// An opened stand-in DTM: what the FDT proxy members ask of the DTM instance, which outlives
+    /// the proxy (callers dispose a proxy right after a call). Besides the FDT members it gives
+    /// plain access to the DTM's parameters (what its user interface edits).
     /// </summary>
     public abstract class StandInDtmProxy : IDTMProxy
     {
@@ -149,14 +169,10 @@ namespace OEMFDTContainer.Runtime
         public FDTVersion FdtVersion { get { return Dtm.TypeInfo.SupportedFDTVersion; } }
         public bool HasCommChannels { get { return CommChannels.Count() > 0; } }
         public ICommChannelProxyList CommChannels { get; private set; }
-        public bool IsGUIOpened { get { return false; } }
+        public bool IsGUIOpened { get { return Dtm.IsGuiOpened; } }
         public SupportedTransfer SupportedOnlineTransfer { get { return SupportedTransfer.Both; } }
         public DTMProxyEvents Events { get { return Dtm.Events; } }
-
-        public FunctionInfo DTMFunctions
-        {
-            get { return new FunctionInfo { FunctionItems = new FdtList<FunctionItem>() }; }
-        }
+        public FunctionInfo DTMFunctions { get { return Dtm.Functions(); } }
 
         /// <summary>A copy of the DTM's parameters.</summary>
         public IDictionary<string, string> Parameters
@@ -180,42 +196,39 @@ namespace OEMFDTContainer.Runtime
 
         public void ExecuteFunction(FunctionItem functionItem)
         {
+            Dtm.Execute(functionItem);
         }
 
         public void ExecuteDefaultFunction()
         {
+            Dtm.Execute(Dtm.Functions().FunctionItems.OfType<ExecutableFunction>().First(f => f.FunctionId == StandInDtm.ConfigurationFunction));
         }
 
         public void GoOnline(ConnectMode mode)
         {
-            if (Dtm.State < DTMStateEnum.Online) Dtm.SetState(DTMStateEnum.Online);
+            Dtm.GoOnline();
         }
 
         public void GoOffline(bool force)
         {
-            if (Dtm.State != DTMStateEnum.Offline) Dtm.SetState(DTMStateEnum.Offline);
+            Dtm.GoOffline(force);
         }
 
-        /// <summary>Reads the device's parameters: with no device behind it, the values stay as they are.</summary>
+        /// <summary>Reads the device's values into the DTM, in the background (see StandInDtm.StartTransfer).</summary>
         public void UploadParameters()
         {
-            RequireOnline("upload");
-            Dtm.Raise(e => e.OnDTMProgress(this, DTMID, 100, "Upload", true));
-            Dtm.Raise(e => e.OnDTMUploadFinished(this, DTMID, true));
+            Dtm.StartTransfer(true);
         }
 
-        /// <summary>Writes the parameters to the device: the state passes through Downloading.</summary>
+        /// <summary>Writes the DTM's values into the device, in the background.</summary>
         public void DownloadParameters()
         {
-            RequireOnline("download");
-            Dtm.SetState(DTMStateEnum.Downloading);
-            Dtm.Raise(e => e.OnDTMProgress(this, DTMID, 100, "Download", true));
-            Dtm.SetState(DTMStateEnum.Online);
-            Dtm.Raise(e => e.OnDTMDownloadFinished(this, DTMID, true));
+            Dtm.StartTransfer(false);
         }
 
         public void CancelOperation()
         {
+            Dtm.CancelTransfer();
         }
 
         public void SetChildBusAddresses(string[] childDtmIds)
@@ -225,12 +238,6 @@ namespace OEMFDTContainer.Runtime
         public void Dispose()
         {
         }
-
-        private void RequireOnline(string operation)
-        {
-            if (Dtm.State < DTMStateEnum.Online)
-                throw new InvalidDTMStateException("The DTM '" + Dtm.Tag + "' must be online to " + operation + " its parameters.");
-        }
     }
 
     internal sealed class Fdt12xDtmProxy : StandInDtmProxy, IFDT12xDTMProxy
@@ -239,10 +246,10 @@ namespace OEMFDTContainer.Runtime
         {
         }
 
-        /// <summary>A stand-in COM DTM: it answers none of the FDT 1.2 information interfaces.</summary>
+        /// <summary>The DTM's COM object; it answers IDtmInformation (see <see cref="Fdt12xComDtm"/>).</summary>
         public Jigfdt.Fdt100.IDtm FDTDTM
         {
-            get { return new Fdt12xDtm(); }
+            get { return (Jigfdt.Fdt100.IDtm)new Fdt12xComDtm(Dtm).GetTransparentProxy(); }
         }
 
         public Xml.DTMParameterXml DTMParameters
@@ -250,9 +257,39 @@ namespace OEMFDTContainer.Runtime
             get { return new Xml.DTMParameterXml(Dtm.ParameterXml()); }
             set { Dtm.SetParameters(StandInDtm.ParseParameterXml(value != null ? value.FdtXml : null)); }
         }
+    }
 
-        private sealed class Fdt12xDtm : Jigfdt.Fdt100.IDtm
+    /// <summary>
+    /// The COM object of an FDT 1.2 stand-in DTM. Its interfaces are found as COM finds them, by
+    /// interface id (the frame casts it to its own interop declarations): IDtm and IDtmInformation,
+    /// whose GetInformation gives the DTM information XML. A BTM would answer IBtmInformation; the
+    /// stand-in has none.
+    /// </summary>
+    internal sealed class Fdt12xComDtm : RealProxy, IRemotingTypeInfo
+    {
+        private static readonly Guid DtmInformationId = new Guid("036d147f-387b-11d4-86e1-00e0987270b9");
+        private readonly StandInDtm _dtm;
+
+        public Fdt12xComDtm(StandInDtm dtm) : base(typeof(Jigfdt.Fdt100.IDtm))
         {
+            _dtm = dtm;
+        }
+
+        public string TypeName { get; set; }
+
+        public bool CanCastTo(Type fromType, object o)
+        {
+            return fromType == typeof(Jigfdt.Fdt100.IDtm) || fromType.GUID == DtmInformationId || fromType == typeof(object);
+        }
+
+        public override IMessage Invoke(IMessage msg)
+        {
+            var call = (IMethodCallMessage)msg;
+            if (call.MethodName == "GetInformation")
+                return new ReturnMessage(_dtm.InformationXml(), null, 0, call.LogicalCallContext, call);
+            if (call.MethodName == "GetHashCode")
+                return new ReturnMessage(_dtm.Id.GetHashCode(), null, 0, call.LogicalCallContext, call);
+            return new ReturnMessage(new NotSupportedException("The stand-in DTM does not answer " + call.MethodName + "."), call);
         }
     }
 
@@ -302,44 +339,36 @@ namespace OEMFDTContainer.Runtime
     /// <summary>A channel of a stand-in DTM; it offers one protocol (as master).</summary>
     internal class CommChannelProxy : ICommChannelProxy
     {
-        private readonly StandInDtm _dtm;
-        private readonly StandInChannel _channel;
-
         public CommChannelProxy(StandInDtm dtm, StandInChannel channel)
         {
-            _dtm = dtm;
-            _channel = channel;
+            Dtm = dtm;
+            Channel = channel;
         }
 
-        public string ChannelID { get { return _channel.Id; } }
-        public string ChannelLabel { get { return _channel.Label; } }
+        protected StandInDtm Dtm { get; private set; }
+        protected StandInChannel Channel { get; private set; }
+
+        public string ChannelID { get { return Channel.Id; } }
+        public string ChannelLabel { get { return Channel.Label; } }
 
         public BusCategory[] SupportedProtocols
         {
-            get { return new[] { StandInProtocols.Create(_channel.Protocol, BusCategory.CategoryType.MASTER) }; }
+            get { return new[] { StandInProtocols.Create(Channel.Protocol, BusCategory.CategoryType.MASTER) }; }
         }
 
-        /// <summary>
-        /// No bus behind the channel: the scan finishes at once with an empty result, then the DTM
-        /// reports its (unchanged) state, which is what a scanning caller waits for.
-        /// </summary>
+        /// <summary>Scans the bus behind the channel in the background (see StandInDtm.Scan).</summary>
         public void Scan(ScanRequest request, DTMScanResultHandler onProgress, DTMScanResultHandler onFinished)
         {
-            ScanResult result = _dtm.TypeInfo.SupportedFDTVersion >= FDTVersion.FdtVersion2
-                ? (ScanResult)new Fdt2ScanResult { ScanInfos = new List<ScanInfo>() }
-                : new Fdt12xScanResult { ScanIdentificationInfos = new object[0] };
-            ThreadPool.QueueUserWorkItem(state =>
-            {
-                if (onFinished != null) onFinished(this, _dtm.Id, result);
-                _dtm.SetState(_dtm.State);
-            });
+            Dtm.Scan(this, Channel, request, onProgress, onFinished);
         }
 
         public void CancelScan()
         {
+            Dtm.CancelScan();
         }
     }
 
+    /// <summary>An FDT 1.2 channel: its function list holds the live list of its bus (Diagnosis).</summary>
     internal sealed class Fdt12xCommChannelProxy : CommChannelProxy, IFDT12xCommChannelProxy
     {
         public Fdt12xCommChannelProxy(StandInDtm dtm, StandInChannel channel) : base(dtm, channel)
@@ -348,11 +377,12 @@ namespace OEMFDTContainer.Runtime
 
         public FunctionInfo DTMFunctions
         {
-            get { return new FunctionInfo { FunctionItems = new FdtList<FunctionItem>() }; }
+            get { return Dtm.ChannelFunctions(Channel); }
         }
 
         public void ExecuteFunction(FunctionItem functionItem)
         {
+            Dtm.ExecuteChannelFunction(Channel, functionItem);
         }
     }
 }

@@ -22,19 +22,25 @@ namespace OEMFDTContainer.Runtime
         level, flow, analyser, positioner, actuator, drive, encoder, converter, gateway,
     }
 
-    /// <summary>A communication channel of a stand-in DTM type: id, label and the one protocol it offers.</summary>
+    /// <summary>
+    /// A communication channel of a stand-in DTM type: id, label, the one protocol it offers and
+    /// the devices on the bus behind it ("tag prefix@address" of a type, "?@address" for a device
+    /// of no installed type); see <see cref="StandInBus"/>.
+    /// </summary>
     internal sealed class StandInChannel
     {
-        public StandInChannel(string id, string label, string protocol)
+        public StandInChannel(string id, string label, string protocol, params string[] devices)
         {
             Id = id;
             Label = label;
             Protocol = protocol;
+            Devices = devices;
         }
 
         public string Id { get; private set; }
         public string Label { get; private set; }
         public string Protocol { get; private set; }
+        public string[] Devices { get; private set; }
     }
 
     /// <summary>
@@ -61,6 +67,15 @@ namespace OEMFDTContainer.Runtime
         public string ManufacturerId;
         public string DeviceTypeCode;
         public string[] Parameters = new string[0];
+
+        /// <summary>
+        /// The parameter holding the address of the device on its bus: the first parameter of a
+        /// type that hangs on a bus (blocks live inside a device and have none).
+        /// </summary>
+        public string AddressParameter
+        {
+            get { return Required.Length > 0 && Category != DtmCategory.Block ? Parameters[0] : null; }
+        }
 
         public string ProgId
         {
@@ -165,7 +180,7 @@ namespace OEMFDTContainer.Runtime
             {
                 Id = "0196314b-d1cf-4936-80a5-86ec0363ad18", Name = "DP/HART Interface", Vendor = Nordkamm, TagPrefix = "CommDPH",
                 FdtVersion = FDTVersion.FdtVersion12, Category = DtmCategory.Communication, Classifications = new[] { "communicationAdapter" },
-                Channels = new[] { new StandInChannel("DP", "DP master", StandInProtocols.ProfibusDp), new StandInChannel("HART", "HART master", StandInProtocols.Hart) },
+                Channels = new[] { new StandInChannel("DP", "DP master", StandInProtocols.ProfibusDp, "GW@3", "RIO@4", "FT@12"), new StandInChannel("HART", "HART master", StandInProtocols.Hart, "PT@0") },
                 Description = "PC interface with a PROFIBUS DP master channel and a HART master channel", DtmName = "Nordkamm Interface DTM", DtmVendor = Nordkamm,
                 ManufacturerId = "0x0140", DeviceTypeCode = "0x0001", Parameters = new[] { "StationAddress", "1", "BaudRate", "1.5 Mbit/s" },
             },
@@ -173,7 +188,7 @@ namespace OEMFDTContainer.Runtime
             {
                 Id = "8c1e08e5-0e4d-4b9a-93df-e4b86ffd6517", Name = "HART Modem", Vendor = Tellmark, TagPrefix = "Modem",
                 FdtVersion = FDTVersion.FdtVersion2, Category = DtmCategory.Communication, Classifications = new[] { "communicationAdapter" },
-                Channels = new[] { new StandInChannel("HART", "HART", StandInProtocols.Hart) },
+                Channels = new[] { new StandInChannel("HART", "HART", StandInProtocols.Hart, "TT@1") },
                 Description = "USB HART modem", DtmName = "Tellmark Communication DTM", DtmVendor = Tellmark, DtmVersion = "2.0.1",
                 ManufacturerId = "0x00A1", DeviceTypeCode = "0x0010", Parameters = new[] { "ComPort", "COM1", "Retries", "3" },
             },
@@ -189,7 +204,7 @@ namespace OEMFDTContainer.Runtime
             {
                 Id = "02f6657d-d053-463b-81b6-d236707fbef0", Name = "Modbus RTU Master", Vendor = Voltaris, TagPrefix = "MB",
                 FdtVersion = FDTVersion.FdtVersion12, Category = DtmCategory.Communication, Classifications = new[] { "communicationAdapter" },
-                Channels = new[] { new StandInChannel("RS485", "RS-485 line", StandInProtocols.Modbus) },
+                Channels = new[] { new StandInChannel("RS485", "RS-485 line", StandInProtocols.Modbus, "PM@5") },
                 Description = "Serial Modbus RTU master", DtmName = "Voltaris Modbus DTM", DtmVendor = Voltaris,
                 ManufacturerId = "0x0305", DeviceTypeCode = "0x0001", Parameters = new[] { "ComPort", "COM2", "BaudRate", "19200", "Parity", "Even" },
             },
@@ -198,7 +213,7 @@ namespace OEMFDTContainer.Runtime
                 Id = "858d075a-6532-45b8-9b4d-3ab91b5369e0", Name = "DP/HART Gateway", Vendor = Nordkamm, TagPrefix = "GW",
                 FdtVersion = FDTVersion.FdtVersion12, Category = DtmCategory.Gateway, Classifications = new[] { "gateway" },
                 Required = new[] { StandInProtocols.ProfibusDp },
-                Channels = new[] { new StandInChannel("HART1", "HART loop 1", StandInProtocols.Hart), new StandInChannel("HART2", "HART loop 2", StandInProtocols.Hart) },
+                Channels = new[] { new StandInChannel("HART1", "HART loop 1", StandInProtocols.Hart, "PT@0", "TT@1"), new StandInChannel("HART2", "HART loop 2", StandInProtocols.Hart, "PT@0", "?@2") },
                 Description = "PROFIBUS DP slave with two HART loops", DtmName = "Nordkamm Gateway DTM", DtmVendor = Nordkamm,
                 ManufacturerId = "0x0140", DeviceTypeCode = "0x0002", Parameters = new[] { "BusAddress", "3", "HartRetries", "2" },
             },
@@ -247,7 +262,7 @@ namespace OEMFDTContainer.Runtime
                 Id = "472a7957-48ae-495b-915c-e76962edbbf4", Name = "RIO-8 Remote I/O Station", Vendor = Nordkamm, TagPrefix = "RIO",
                 FdtVersion = FDTVersion.FdtVersion2, Category = DtmCategory.CompositeDeviceDTM, Classifications = new[] { "remoteIO" },
                 Required = new[] { StandInProtocols.ProfibusDp },
-                Channels = new[] { new StandInChannel("Slots", "I/O slots", StandInProtocols.IoBackplane) },
+                Channels = new[] { new StandInChannel("Slots", "I/O slots", StandInProtocols.IoBackplane, "AI@1", "DI@2") },
                 Description = "Modular PROFIBUS DP remote I/O station with eight slots", DtmName = "Nordkamm Remote I/O DTM", DtmVendor = Nordkamm, DtmVersion = "2.3.0",
                 ManufacturerId = "0x0140", DeviceTypeCode = "0x0008", Parameters = new[] { "BusAddress", "4", "Slots", "8" },
             },

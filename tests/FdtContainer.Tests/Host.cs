@@ -16,7 +16,8 @@ using Xunit;
 
 /// <summary>
 /// The application's part as example/MainForm plays it: DBAdapter2 on a temporary folder, the
-/// runtime stand-in with a HART environment channel, a shown main window holding ProjectView.
+/// runtime stand-in with a HART environment channel, a shown main window holding ProjectView, which
+/// shows the DTM windows it is asked for (ShowDtmUIEvent); projects are opened with it as their environment.
 /// Modal dialogs are answered like a user by a timer, in the order the test expects them; any
 /// other dialog is closed after a few seconds and makes AllAnswered (and Dispose) fail.
 /// </summary>
@@ -43,6 +44,7 @@ sealed class Host : IEnvironment, IEnvironmentCommChannels, IDisposable
         Frame.EnvironmentProtocols.Add(StandInProtocols.Hart);
         Main.Controls.Add(View);
         View.Initialize(this, CultureInfo.InvariantCulture);
+        View.ShowDtmUIEvent += dtmUI => { dtmUI.Show(Main); return true; };
         _timer.Tick += (s, e) => AnswerDialogs();
         _timer.Start();
         Main.Show();
@@ -71,7 +73,7 @@ sealed class Host : IEnvironment, IEnvironmentCommChannels, IDisposable
     /// <summary>A new project opened in ProjectView, as the example's New does.</summary>
     public IFrameProject NewProject(string name = "P")
     {
-        var project = Frame.CreateProject(name);
+        var project = Frame.CreateProject(name, View);
         Assert.Equal(ImportExportRequestResult.Success, View.OpenProject(project, Frame));
         return project;
     }
@@ -105,6 +107,35 @@ sealed class Host : IEnvironment, IEnvironmentCommChannels, IDisposable
         var menu = node.TreeView.ContextMenu.MenuItems.Cast<MenuItem>().Single(m => m.Text.Replace("&", "") == item);
         Assert.True(menu.Enabled && menu.Visible, item + " is not offered");
         menu.PerformClick();
+        Pump();
+    }
+
+    /// <summary>
+    /// Right-clicks the node as a user opens its context menu (the view selects the node and builds
+    /// the menu for it), then clicks the item if one is given ("Submenu>Item" inside a submenu).
+    /// </summary>
+    public static Menu RightClick(TreeNode node, string item = null)
+    {
+        var tree = node.TreeView;
+        typeof(Control).GetMethod("OnMouseDown", Hidden).Invoke(tree, new object[] { new MouseEventArgs(MouseButtons.Right, 1, node.Bounds.X + 2, node.Bounds.Y + 2, 0) });
+        Menu menu = tree.ContextMenu;
+        if (item == null)
+            return menu;
+        foreach (var text in item.Split('>'))
+        {
+            menu = menu.MenuItems.Cast<MenuItem>().Single(m => m.Text.Replace("&", "") == text);
+            Assert.True(((MenuItem)menu).Enabled && ((MenuItem)menu).Visible, text + " is not offered");
+        }
+        ((MenuItem)menu).PerformClick();
+        Pump();
+        return tree.ContextMenu;
+    }
+
+    /// <summary>Double-clicks the node: selects it and raises the tree's DoubleClick.</summary>
+    public static void DoubleClick(TreeNode node)
+    {
+        node.TreeView.SelectedNode = node;
+        typeof(Control).GetMethod("OnDoubleClick", Hidden).Invoke(node.TreeView, new object[] { EventArgs.Empty });
         Pump();
     }
 

@@ -27,7 +27,8 @@ public class TopologyTests
             var during = new List<string>();
             project.DTMs.Events.DTMProgress += (s, id, percent, message, show) => during.Add(node.Text);
             proxy.DownloadParameters();
-            Assert.Equal("[HART] - TT-30 Temperature Transmitter - TT-101 (100%)", during.Single());
+            Host.Pump(() => tt.DTMState == DTMStateEnum.Online);
+            Assert.Equal("[HART] - TT-30 Temperature Transmitter - TT-101 (100%)", during.Last());
             Assert.Equal("[HART] - TT-30 Temperature Transmitter - TT-101", node.Text);
             proxy.SetParameter("Unit", "K");
             Assert.Equal("[HART] - TT-30 Temperature Transmitter - TT-101*", node.Text);

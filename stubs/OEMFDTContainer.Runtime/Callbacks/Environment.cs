@@ -51,14 +51,21 @@ namespace OEMFDTContainer.Runtime.Callbacks
     {
     }
 
-    /// <summary>A window the frame application opens for a DTM user interface.</summary>
+    /// <summary>
+    /// A window the frame application opens for a DTM user interface. The DTM puts its user
+    /// interface into it and shows it (the parts' host windows are Forms with these members).
+    /// </summary>
     public interface IEnvironmentWindow
     {
+        void SetUserInterface(System.Windows.Forms.Control ui);
+        void Show();
     }
 
-    /// <summary>A modal dialog the frame application opens for a DTM user interface.</summary>
+    /// <summary>A modal dialog the frame application opens for a DTM user interface; the DTM shows it.</summary>
     public interface IEnvironmentDialog
     {
+        void SetUserInterface(System.Windows.Forms.Control ui);
+        System.Windows.Forms.DialogResult ShowDialog();
     }
 
     /// <summary>The DTM side of an environment window.</summary>
