@@ -101,7 +101,7 @@ namespace OEMFDTContainer.Controls
 
             if (InvokeRequired)
             {
-                PostToUiThread(new Action<int, int>(UpdateProgress), done, total);
+                UtilityManager.PostToUiThread(this, new Action<int, int>(UpdateProgress), done, total);
                 return;
             }
 
@@ -126,7 +126,7 @@ namespace OEMFDTContainer.Controls
         {
             if (InvokeRequired)
             {
-                PostToUiThread(new Action(CloseForm));
+                UtilityManager.PostToUiThread(this, new Action(CloseForm));
                 return;
             }
 
@@ -150,25 +150,6 @@ namespace OEMFDTContainer.Controls
 
         #region Private Methods
 
-        /// <summary>
-        /// Posts a call to the UI thread; dropped when the form is already gone.
-        /// </summary>
-        private void PostToUiThread(Delegate method, params object[] args)
-        {
-            if (IsDisposed || !IsHandleCreated)
-            {
-                return;
-            }
-
-            try
-            {
-                BeginInvoke(method, args);
-            }
-            catch (InvalidOperationException)
-            {
-                // The handle was destroyed between the check and the call: nothing left to update.
-            }
-        }
 
         private void OnStopProcess()
         {

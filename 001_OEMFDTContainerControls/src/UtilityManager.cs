@@ -94,6 +94,28 @@ namespace OEMFDTContainer.Controls
         }
         #endregion // ShowHelp
 
+        #region PostToUiThread
+        /// <summary>
+        /// Posts a call to the control's UI thread; dropped when the control is already gone.
+        /// </summary>
+        internal static void PostToUiThread(Control control, Delegate method, params object[] args)
+        {
+            if (control.IsDisposed || !control.IsHandleCreated)
+            {
+                return;
+            }
+
+            try
+            {
+                control.BeginInvoke(method, args);
+            }
+            catch (InvalidOperationException)
+            {
+                // The handle was destroyed between the check and the call: nothing left to do.
+            }
+        }
+        #endregion // PostToUiThread
+
         #region LoadString
         /// <summary>
         /// Loads a localised string from the control's resource file

@@ -96,7 +96,7 @@ namespace OEMFDTContainer.Controls.Project_View
         {
             if (InvokeRequired)
             {
-                PostToUiThread(new Action<Fdt.ProgressInfo>(UpdateProgress), progressInfo);
+                UtilityManager.PostToUiThread(this, new Action<Fdt.ProgressInfo>(UpdateProgress), progressInfo);
                 return;
             }
 
@@ -117,7 +117,7 @@ namespace OEMFDTContainer.Controls.Project_View
         {
             if (InvokeRequired)
             {
-                PostToUiThread(new Action(CloseAndDispose));
+                UtilityManager.PostToUiThread(this, new Action(CloseAndDispose));
                 return;
             }
 
@@ -139,22 +139,6 @@ namespace OEMFDTContainer.Controls.Project_View
             Dispose();
         }
 
-        private void PostToUiThread(Delegate method, params object[] args)
-        {
-            if (IsDisposed || !IsHandleCreated)
-            {
-                return;
-            }
-
-            try
-            {
-                BeginInvoke(method, args);
-            }
-            catch (InvalidOperationException)
-            {
-                // The handle was destroyed between the check and the call: nothing left to do.
-            }
-        }
 
         /// <summary>
         /// Cancel pressed: the button is disabled, so the DTM is asked only once; the dialog stays
