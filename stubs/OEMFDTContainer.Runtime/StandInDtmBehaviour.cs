@@ -331,11 +331,7 @@ namespace OEMFDTContainer.Runtime
         {
             lock (_uis) _uis.Add(ui);
             ui.Disposed += (sender, e) => { lock (_uis) _uis.Remove(ui); };
-            ui.Report = message =>
-            {
-                var gui = Gui;
-                if (gui != null) gui.ShowDialog(Id, message, Tag, MessageButtonsEnum.OK, MessageTypeEnum.Error, DefaultMessageButtonsEnum.Button1, null, null);
-            };
+            ui.Report = message => Raise(e => e.OnDTMError(this, Id, message));
             put(ui);
         }
 

@@ -22,7 +22,7 @@ namespace OEMFDTContainer.Runtime
         public virtual bool ShowsDtmData { get { return false; } }
         /// <summary>Values entered but not applied yet.</summary>
         public virtual bool HasChanges { get { return false; } }
-        /// <summary>Tells the user about a failure (through the environment).</summary>
+        /// <summary>Reports a failure of the user interface's work (the DTM raises DTMError).</summary>
         public Action<string> Report { get; set; }
 
         public virtual void Reload()

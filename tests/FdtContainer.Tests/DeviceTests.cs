@@ -32,7 +32,7 @@ public class DeviceTests
     }
 
     /// <summary>The one DTM window with the caption.</summary>
-    static DtmUI Window(string caption)
+    internal static DtmUI Window(string caption)
     {
         return Application.OpenForms.OfType<DtmUI>().Single(w => w.Text == caption);
     }
@@ -48,12 +48,12 @@ public class DeviceTests
         return Named<DataGridView>(ui, "grid").Rows.Cast<DataGridViewRow>().Select(r => r.Cells[0].Value + " = " + r.Cells[1].Value).ToArray();
     }
 
-    static void Edit(Control ui, string parameter, string value)
+    internal static void Edit(Control ui, string parameter, string value)
     {
         Named<DataGridView>(ui, "grid").Rows.Cast<DataGridViewRow>().Single(r => (string)r.Cells[0].Value == parameter).Cells[1].Value = value;
     }
 
-    static void Press(Control ui, string button)
+    internal static void Press(Control ui, string button)
     {
         Named<Button>(ui, button).PerformClick();
         Host.Pump();

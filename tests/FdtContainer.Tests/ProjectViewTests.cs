@@ -160,11 +160,19 @@ public class ProjectViewTests
         using (var host = new Host())
         {
             var project = host.NewProject();
-            var modem = host.Add(project, "HART Modem");
+            host.Add(project, "HART Modem");
+            // Apply in Online Parameterize fails once the DTM went offline: the DTM reports it.
+            var node = Host.Node(host.Tree(), "Modem-101");
+            Host.RightClick(node, "Go Online");
+            Host.RightClick(node, "Online Parameterize");
+            Host.RightClick(node, "Go Offline");
+            var ui = DeviceTests.Window("Modem-101 - Online Parameterize").UserInterface;
+            DeviceTests.Edit(ui, "Retries", "5");
             host.Press("OK", "Tag: Modem-101");
-            project.DTMs.Events.OnDTMError(this, modem.DTMID, "No answer from COM1");
+            DeviceTests.Press(ui, "btnApply");
             host.AllAnswered();
-            Assert.Contains("Message: No answer from COM1", host.Shown.Last());
+            Assert.Contains("Message: The values could not be written: The DTM 'Modem-101' is no longer online.", host.Shown.Last());
+            DeviceTests.Press(ui, "btnCancel");
 
             // Saving reports each DTM by its id; the progress window shows its tag.
             var messages = new List<string>();
