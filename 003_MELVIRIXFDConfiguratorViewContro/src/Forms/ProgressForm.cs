@@ -1,5 +1,7 @@
 using OEMFDTContainer.Controls;
 using System;
+using System.Drawing;
+using System.Drawing.Drawing2D;
 using System.Globalization;
 using System.Runtime.ExceptionServices;
 using System.Windows.Forms;
@@ -91,11 +93,18 @@ namespace MELVIRIX.FDConfigurator.Forms
             this.percentLabel.Text = (percent / 100.0).ToString("P0", this.cultureInfo);
             this.messageLabel.Text = message ?? string.Empty;
 
-            // The work runs on the UI thread and holds up the message loop, so the form is
-            // repainted here rather than when the loop next runs.
+            // The work runs on the UI thread and holds up the message loop, so the form and its
+            // labels are repainted here rather than when the loop next runs (Mono's Update paints
+            // the form alone, not its child controls), and the drawing is sent to the screen at once.
             if (this.Visible)
             {
                 this.Update();
+                this.messageLabel.Refresh();
+                this.percentLabel.Refresh();
+                using (Graphics graphics = this.CreateGraphics())
+                {
+                    graphics.Flush(FlushIntention.Sync);
+                }
             }
         }
 
