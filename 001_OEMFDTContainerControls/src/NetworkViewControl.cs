@@ -3373,7 +3373,8 @@ namespace OEMFDTContainer.Controls {
               var sourceNode = (NetworkViewTreeNode)data.GetData(typeof(NetworkViewTreeNode));
               var isBusy = CheckForBusyAndDisplayMessage(sourceNode);
               if (!isBusy) {
-                DropNetworkViewTreeNode(dtmCatalog, eventArgs.KeyState, sourceNode, destNode);
+                // Mono's drop leaves Ctrl out of KeyState: the keyboard's Ctrl is added as MK_CONTROL (8).
+                DropNetworkViewTreeNode(dtmCatalog, eventArgs.KeyState | ((ModifierKeys & Keys.Control) != 0 ? 8 : 0), sourceNode, destNode);
               }
             }
             else if (data.GetDataPresent("TypeInfoProvider")) {
