@@ -153,7 +153,9 @@ namespace FdtContainer.Example
                 MessageBox.Show(this, "'" + file + "' is no project file.", Text);
                 return;
             }
-            project = project ?? (_frame.ProjectNames.Count == 1 ? _frame.ProjectNames[0] : Ask("Open project", "Project:", _frame.ProjectNames));
+            // Only the projects of the version the adapter supports are offered.
+            var names = _adapter.SupportProjectNames;
+            project = project ?? (names.Count == 1 ? names[0] : Ask("Open project", "Project:", names));
             if (!string.IsNullOrEmpty(project))
                 Show(_frame.OpenProject(project, _projectView));
         }

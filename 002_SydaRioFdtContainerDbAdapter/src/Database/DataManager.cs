@@ -97,7 +97,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
             }
             catch (Exception)
             {
-                throw new CreateProjectRecordException(DbAdapterResource.CreateProjectRecordExceptionCreateNewProjectFileFailed);
+                throw new CreateProjectRecordException(string.Format(CultureInfo.CurrentCulture, DbAdapterResource.CreateProjectRecordExceptionCreateNewProjectFileFailed, ProjectFileName));
             }
         }
 
