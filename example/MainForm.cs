@@ -134,12 +134,22 @@ namespace FdtContainer.Example
             new DTMSetExecuteCooperateParam().DeleteExecuteCooperateFiles();
         }
 
-        /// <summary>A new project in the open file, or in memory until Save As when no file is open.</summary>
+        /// <summary>
+        /// A new project in the open file; with no file open, the new project file is asked for first
+        /// (Cancel makes no project), so that ProjectView's save writes into it.
+        /// </summary>
         private void NewProject()
         {
             var name = Ask("New project", "Project name:", null);
             if (string.IsNullOrEmpty(name) || !CloseProject(false))
                 return;
+            if (_frame.FileName == null)
+            {
+                var file = AskFile(new SaveFileDialog());
+                if (file == null)
+                    return;
+                _frame.SaveFileAs(file);
+            }
             Show(_frame.CreateProject(name, _projectView));
         }
 
