@@ -94,11 +94,13 @@ namespace MELVIRIX.FDConfigurator.Forms
             this.messageLabel.Text = message ?? string.Empty;
 
             // The work runs on the UI thread and holds up the message loop, so the form and its
-            // labels are repainted here rather than when the loop next runs (Mono's Update paints
-            // the form alone, not its child controls), and the drawing is sent to the screen at once.
+            // labels are invalidated and repainted here rather than when the loop next runs (an
+            // Update alone paints only what is already invalid, which under Mono may not yet be the
+            // form, and Mono's Refresh of the form paints the form alone, not its labels), and the
+            // drawing is sent to the screen at once.
             if (this.Visible)
             {
-                this.Update();
+                this.Refresh();
                 this.messageLabel.Refresh();
                 this.percentLabel.Refresh();
                 using (Graphics graphics = this.CreateGraphics())
