@@ -172,11 +172,7 @@ namespace FdtContainer.Example
 
         private void Save()
         {
-            if (_projectView.FrameProject == null)
-                return;
-            if (_frame.FileName == null)
-                SaveAs();
-            else
+            if (_projectView.FrameProject != null)
                 _projectView.SaveProject();
         }
 
