@@ -396,6 +396,7 @@ namespace OEMFDTContainer.Controls
             m_channelList.Name = "m_channelList";
             m_channelList.UseCompatibleStateImageBehavior = false;
             m_channelList.View = System.Windows.Forms.View.Details;
+            m_channelList.ColumnClick += new ColumnClickEventHandler(this.channelList_ColumnClick);
             m_channelList.KeyDown += new KeyEventHandler(this.channelList_KeyDown);
             m_channelList.MouseDown += new MouseEventHandler(this.channelList_MouseDown);
             // 
