@@ -70,9 +70,10 @@ namespace OEMFDTContainer.Controls
             int scanKeyCount = 0;
             try
             {
-                // Results from an earlier call are reset, but the channel and protocol indexes are
-                // not. A second call on the same instance therefore finds the indexes already past
-                // the end and finishes at once.
+                // Results and indexes from an earlier call are reset, so a second call on the same
+                // instance scans every channel again.
+                _scanChannelIndex = -1;
+                _scanProtocolIndex = -1;
                 this.ScannedChannelList.Clear();
                 this.UnregisterdInCatalogDeviceScanned = false;
                 this.ScanErrorChannelExist = false;
@@ -580,9 +581,10 @@ namespace OEMFDTContainer.Controls
         /// <param name="error"></param>
         public void DTMStateHasChanged(object sender, string dtmID, DTMStateEnum dtmState, CommunicationError error)
         {
-            // A state change that arrives while a scan is running is ignored. Only a notification
-            // after a scan has finished moves on to the next channel or protocol.
-            if (_scanning)
+            // A state change that arrives while a scan is running, after a cancel or once the
+            // dialog is gone is ignored. Only a notification after a scan has finished moves on to
+            // the next channel or protocol.
+            if (_scanning || (_progressForm == null) || (DialogResult.Cancel == _progressForm.ScanExecuteResult))
             {
                 return;
             }

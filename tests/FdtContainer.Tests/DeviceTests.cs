@@ -191,10 +191,15 @@ public class DeviceTests
             Saved(host);
             var node = Host.Node(host.Tree(), "CommDPH-101");
             Host.RightClick(node, "Go Online");
-            string[] rows = null;
+            string[] rows = null, byHeader = null;
             host.Expect<DTMChannelDisplayDialog>(d => true, d =>
             {
                 rows = Rows(d, "m_channelList");
+                // A click on the column header sorts the other way, the next one back.
+                var header = typeof(ListView).GetMethod("OnColumnClick", Hidden);
+                header.Invoke(Named<ListView>(d, "m_channelList"), new object[] { new ColumnClickEventArgs(0) });
+                byHeader = Rows(d, "m_channelList");
+                header.Invoke(Named<ListView>(d, "m_channelList"), new object[] { new ColumnClickEventArgs(0) });
                 // The right click shows the channel's function menu and waits in it (Mono) until one is chosen.
                 var timer = new Timer { Interval = 200 };
                 timer.Tick += (s, e) =>
@@ -212,6 +217,7 @@ public class DeviceTests
             Host.RightClick(node, "Channels...");
             host.AllAnswered();
             Assert.Equal(new[] { "DP / PROFIBUS DP", "HART / HART" }, rows);
+            Assert.Equal(rows.Reverse(), byHeader);
             var live = Window("CommDPH-101 - Diagnosis").UserInterface;
             Assert.Equal(new[] { "3 / DP/HART Gateway", "4 / RIO-8 Remote I/O Station", "12 / FM-10 Flow Meter" }, Rows(live, "list"));
             Host.RightClick(node, "Go Offline");
@@ -344,7 +350,7 @@ public class DeviceTests
     {
         using (var host = new Host())
         {
-            Saved(host);
+            var plant = Saved(host);
             var tree = host.Tree();
             var iface = Host.Node(tree, "CommDPH-101");
             // Offline the scan cannot start, so nothing is found.
@@ -362,6 +368,23 @@ public class DeviceTests
                 "[DP master] - DP/HART Gateway - GW-101", "[DP master] - DP/HART Gateway - GW-102*", "[DP master] - FM-10 Flow Meter - FT-101*",
                 "[DP master] - RIO-8 Remote I/O Station - RIO-101*", "[HART master] - PT-200 Pressure Transmitter - PT-102*",
             }, iface.Nodes.Cast<TreeNode>().Select(n => n.Text));
+
+            // A scan run again finds the devices again; a state change after a cancelled run starts no scan.
+            using (var catalog = host.Frame.GetDTMCatalog(DataAccessModeEnum.ReadOnly, null))
+            {
+                var dtm = Proxy(plant[0]);
+                var scan = new DTMScanExecute(catalog, dtm.CommChannels.Cast<ICommChannelProxy>().ToList(), host.Main);
+                dtm.Events.DTMStateChanged += scan.DTMStateHasChanged;
+                Assert.Equal(4, scan.ExecuteScan());
+                Assert.Equal(4, scan.ExecuteScan());
+                host.Expect<DTMScanProgressForm>(f => true, f => Press(f, "cancelButton"));
+                Assert.Equal(0, scan.ExecuteScan());
+                scan.DTMStateHasChanged(dtm, dtm.DTMID, DTMStateEnum.Online, null);
+                Host.Pump();
+                Host.Pump();
+                Assert.Equal(4, scan.ExecuteScan());
+                dtm.Events.DTMStateChanged -= scan.DTMStateHasChanged;
+            }
 
             // The gateway's second loop holds a transmitter and a device of no installed type.
             var gw = Host.Node(tree, "GW-101");
