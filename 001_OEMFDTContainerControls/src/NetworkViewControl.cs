@@ -732,8 +732,7 @@ namespace OEMFDTContainer.Controls {
     #region Methods
 
     private void InitializeField() {
-      // Resets view state for a new project. _frameProject is left untouched, so the CloseProject
-      // call in OpenProject still sees and closes the previous project.
+      // Resets view state for a new project, once OpenProject has closed the previous one.
       m_networkView.SelectedNode = null;
       m_networkView.TopNode = null;
       _lastNodeEdited = null;
@@ -752,6 +751,7 @@ namespace OEMFDTContainer.Controls {
       _displayReducedMenuError = true;
       _pauseEvents = false;
       _useDeviceIcons = true;
+      forcedTerminationFlag = false;
       _topology = null;
       _environmentNode = null;
 
@@ -1003,19 +1003,20 @@ namespace OEMFDTContainer.Controls {
     /// Opens a project.
     /// </summary>
     public void OpenProject(IEnvironment environment, IFrameProject frameProject, IRuntimeFrame container, string xmlFunctionTemplate) {
-      InitializeField();
-      _functionMenuXml = xmlFunctionTemplate;
-
       // Begin update....
       m_networkView.BeginUpdate();
       // _pauseEvents keeps AfterSelect quiet while AddNodeToTree selects each node it adds.
       try {
         _pauseEvents = true;
 
-        // Closing first also unhooks the previous project's DTM events. If the user declines the
-        // close, the new project is not loaded.
+        // Closing first also unhooks the previous project's DTM and topology events. If the user
+        // declines the close, the new project is not loaded and the view keeps the open one.
         var closed = CloseProject();
         if (closed) {
+          InitializeField();
+          _functionMenuXml = xmlFunctionTemplate;
+          _pauseEvents = true;
+
           // Rebuilding the image list drops device icons appended for the previous project,
           // leaving only the base images.
           RecreateImageList();
@@ -2828,8 +2829,8 @@ namespace OEMFDTContainer.Controls {
     /// <summary>
     /// First requests a normal dispose. If that throws, the user chooses between keeping the
     /// project open (the default button) and forcing the dispose. After a DTM forced termination,
-    /// the dispose is forced straight away and any failure is ignored. forcedTerminationFlag is not
-    /// cleared once set.
+    /// the dispose is forced straight away and any failure is ignored. forcedTerminationFlag is
+    /// cleared when the next project is opened.
     /// </summary>
     private bool TryCloseProject() {
       var result = true;

@@ -108,6 +108,15 @@ public class ProjectViewTests
             host.Press("No", "close the project anyway");
             Assert.Equal(ImportExportRequestResult.Cancel, host.View.CloseProject());
             Assert.Same(project, host.View.FrameProject);
+            // Another project opened in the view is declined the same way; the view goes on with this one.
+            var other = host.Frame.CreateProject("Q", host.View);
+            host.Press("No", "close the project anyway");
+            ((NetworkViewControl)host.View.NetworkViewControl).OpenProject(host.View, other, host.Frame, "");
+            host.Pick<DTMSelectionDialog>("HART Modem");
+            Host.Click(host.Tree().Nodes[0], "Add DTM...");
+            host.AllAnswered();
+            Assert.Equal(2, project.DTMs.Count());
+            other.DisposeRequest(true);
             // Still open, the tree still follows the device.
             modem.OpenDTM().GoOffline(false);
             Assert.Null(node.NodeFont);
