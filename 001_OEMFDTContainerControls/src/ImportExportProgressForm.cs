@@ -300,8 +300,18 @@ namespace OEMFDTContainer.Controls
             {
                 // This runs on a thread-pool thread, not the UI thread, so handlers must reach the
                 // form only through UpdateProgress, ShowMessage and CloseForm, which marshal to
-                // the UI thread. The job starts on Load, before the form is first painted.
-                OnExecuteProcessingEvent();
+                // the UI thread. The job starts on Load, before the form is first painted. A
+                // failure the handler lets escape is shown and closes the form.
+                try
+                {
+                    OnExecuteProcessingEvent();
+                }
+                catch (Exception exc)
+                {
+                    requestResult = ImportExportRequestResult.Exception;
+                    ShowMessage(MessageCode.Exception, exc.Message);
+                    CloseForm();
+                }
             }));
             //処理を実行
             task.Start();
