@@ -563,9 +563,10 @@ namespace OEMFDTContainer.Controls
 
                         foreach (var item in xmlElm.ChildNodes)
                         {
+                            // Comments and other non-element children are skipped, as at the top level.
                             if (item.GetType() != typeof(XmlElement))
                             {
-                                break;
+                                continue;
                             }
 
                             var innerElm = (XmlElement)item;
@@ -816,15 +817,18 @@ namespace OEMFDTContainer.Controls
             {
                 // get Addition command menu of context menu - there all other applications are listed except
                 // for the standard commands
-                foreach (MenuItem item in this._additionalCommandBranch.Parent.MenuItems)
+                // Without a DTMFunctions place in the template, those functions are in the menu itself.
+                foreach (MenuItem item in (this._additionalCommandBranch != null ? this._additionalCommandBranch.Parent : this._menu).MenuItems)
                 {
                     // [start] check for fdtConfiguration is from experiences with VARAN DTM which has ApplId fdtConfiguration
                     if ((item is DTMMenuItem) && (ApplIdForFdtConfigration == (item as DTMMenuItem).ApplID))
                     {
                         foreach (DTMMenuItem subMenuItem in item.MenuItems)
                         {
-                            if ((subMenuItem.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction).FunctionId ==
-                                (eventArg.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction).FunctionId)
+                            // Template-only entries and documents have no executable function to compare.
+                            var subFunction = subMenuItem.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction;
+                            if ((subFunction != null) && (eventArg.FunctionItem is Fdt.Dtm.Functions.ExecutableFunction) &&
+                                (subFunction.FunctionId == (eventArg.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction).FunctionId))
                             {
                                 retValue = true;
                                 break;

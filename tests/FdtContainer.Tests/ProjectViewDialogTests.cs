@@ -99,6 +99,20 @@ public class ProjectViewDialogTests
                 Host.Pump();
             }
             Assert.Empty(host.Frame.OpenProjects);
+
+            // Comments in the menu template are skipped; with no place for the DTM's own functions they go into the menu itself.
+            var commented = Template().Replace("<DTMFunctions />", "<!-- the DTM's own functions --><DTMFunctions />");
+            foreach (var template in new[] { commented, Template().Replace("<DTMFunctions />", "") })
+                using (var dialog = new ProjectViewDialog(host, true))
+                {
+                    dialog.OpenProject(host.Frame.OpenProject("Plant", DataAccessModeEnum.ReadOnly, dialog), host.Frame, "Plant", template);
+                    dialog.Show(host.Main);
+                    host.Press("OK", "go online");
+                    Host.RightClick(Host.Node(host.Tree(dialog), "TT-101"), (template == commented ? "Additional Functions>" : "") + "Device Identification");
+                    host.AllAnswered();
+                    dialog.Close();
+                    Host.Pump();
+                }
         }
     }
 }
