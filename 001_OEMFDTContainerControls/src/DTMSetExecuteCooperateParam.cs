@@ -162,10 +162,13 @@ namespace OEMFDTContainer.Controls
                     updateFdtXmlSettings.Indent = false;
                     using (XmlWriter fdtXmlWriter = XmlWriter.Create(updateFdtXml, updateFdtXmlSettings))
                     {
+                        // Set when ReadNode has already moved the reader on to the next node.
+                        bool isOnNextNode = false;
                         // IsStartElement moves past these node types on its way to content, so
                         // they are copied here first or they would be missing from the output.
-                        while (fdtXmlReader.Read())
+                        while (isOnNextNode || fdtXmlReader.Read())
                         {
+                            isOnNextNode = false;
                             if ((fdtXmlReader.NodeType == XmlNodeType.ProcessingInstruction)
                                 || (fdtXmlReader.NodeType == XmlNodeType.XmlDeclaration)
                                 || (fdtXmlReader.NodeType == XmlNodeType.Comment)
@@ -194,19 +197,22 @@ namespace OEMFDTContainer.Controls
                                 if (fVAL != null)
                                 {
                                     // ReadNode consumes the whole fdt:Display element and leaves
-                                    // the reader on the next node, which the copy below then
-                                    // writes.
+                                    // the reader on the next node, which the next pass then
+                                    // checks and copies like any other.
                                     XmlNode changeNode = xmlDoc.ReadNode(fdtXmlReader);
                                     foreach (XmlAttribute fAtttribute in changeNode.Attributes)
                                     {
                                         if (SetCooperateParamValueAttrName == fAtttribute.Name)
                                         {
                                             changeNode.Attributes[SetCooperateParamValueAttrName].Value = fVAL;
-                                            fdtXmlWriter.WriteNode(changeNode.CreateNavigator(), true);
                                             isUpdated = true;
                                             break;
                                         }
                                     }
+                                    // Written with or without a "string" attribute, so no display is lost.
+                                    fdtXmlWriter.WriteNode(changeNode.CreateNavigator(), true);
+                                    isOnNextNode = true;
+                                    continue;
                                 }
                             }
                             else if (fDLEVEL > 0
