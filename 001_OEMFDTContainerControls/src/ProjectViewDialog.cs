@@ -138,6 +138,7 @@ namespace OEMFDTContainer.Controls
 		private void UnregisterFromProjectEvents()
 		{
       FrameProject.Events.Progress -= new Runtime.ProgressEventHandler(OnFrameProjectProgress);
+      ((Runtime.DTMProxyEvents)FrameProject.DTMs.Events).DTMError -= new Runtime.DTMErrorEventHandler(this.DTMError);
 		}
 
 		private void InitializeComponent()
@@ -381,15 +382,13 @@ namespace OEMFDTContainer.Controls
     public bool NotifyUiFunctionFailedToClose(string dtmId,
       Fdt.Dtm.Functions.UiFunction uiFunction, string dtmTag, bool unexpectedError)
     {
-      // The tag and label are joined in before string.Format runs, so a brace in either would be
-      // read as a format item and make string.Format throw.
+      // The label and tag are format items, so a brace in either is shown as it is.
       string messageFormat =
         "Closing the UI failed. An {0}" +
         "error {1}" +
         "ocurred.\n\n" +
-        "UI Function: "
-        + ((Fdt.Dtm.Functions.FunctionItem)uiFunction).Label + "\n" +
-        "DTM Tag: " + dtmTag +
+        "UI Function: {3}\n" +
+        "DTM Tag: {4}" +
         "{2}";
 
       string caption = "UI Function Failed to Close";
@@ -402,7 +401,8 @@ namespace OEMFDTContainer.Controls
           "\n\nYou can force closing the UI which may take some moments " +
           "due to timeouts and may leave the DTM, UI and / or application in " +
           "an unstable state.\n\n" +
-          "Do you want to force the closure of this user interface?");
+          "Do you want to force the closure of this user interface?",
+          ((Fdt.Dtm.Functions.FunctionItem)uiFunction).Label, dtmTag);
 
         // No is the default button, so pressing Enter does not force the closure.
         DialogResult dlgResult = 
@@ -416,7 +416,8 @@ namespace OEMFDTContainer.Controls
         messageFormat = string.Format(messageFormat,
           "expected ",
           "- according FDT behavior - ",
-          string.Empty);
+          string.Empty,
+          ((Fdt.Dtm.Functions.FunctionItem)uiFunction).Label, dtmTag);
 
         // Expected failures are only reported. With a single OK button the result is never Yes, so
         // this branch does not ask for a forced closure.
@@ -437,7 +438,7 @@ namespace OEMFDTContainer.Controls
       switch (icon)
       {
         case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Error:
-          theIcon = MessageBoxIcon.Warning;
+          theIcon = MessageBoxIcon.Stop;
           break;
         case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Information:
           theIcon = MessageBoxIcon.Information;
@@ -446,7 +447,7 @@ namespace OEMFDTContainer.Controls
           theIcon = MessageBoxIcon.Question;
           break;
         case Runtime.Callbacks.DTMDialog.MessageTypeEnum.Exclamation:
-          theIcon = MessageBoxIcon.Stop;
+          theIcon = MessageBoxIcon.Warning;
           break;
       }
       // Button sets not listed keep a single OK button.

@@ -95,8 +95,14 @@ public class ProjectViewDialogTests
                 dialog.FrameProject.DTMs.Events.OnDTMError(this, tt.DTMID, "Sensor broken");
                 host.AllAnswered();
                 Assert.StartsWith("MessageBoxForm: DTM Error: " + tt.DTMID, host.Shown.Last());
+                var events = dialog.FrameProject.DTMs.Events;
                 dialog.Close();
                 Host.Pump();
+                // The closed window no longer answers the project's DTM errors.
+                var shown = host.Shown.Count;
+                events.OnDTMError(this, tt.DTMID, "Sensor broken");
+                Host.Pump();
+                Assert.Equal(shown, host.Shown.Count);
             }
             Assert.Empty(host.Frame.OpenProjects);
 
