@@ -4128,7 +4128,12 @@ namespace OEMFDTContainer.Controls {
           using (var dtmCatalog = this._container.GetDTMCatalog(DataAccessModeEnum.ReadWrite, null)) {
             DTMSelectionDialog dtmSelDlg = null;
 
-            if (selectedNode.Parent != this._rootNode) {
+            // Under the environment node, the dialog offers the DTMs of the environment's
+            // protocols, as Add DTM there does.
+            if (selectedNode.Parent == this._environmentNode) {
+              dtmSelDlg = new DTMSelectionDialog(dtmCatalog, this._topology);
+            }
+            else if (selectedNode.Parent != this._rootNode) {
               var senderItem = (NetworkViewTreeNode)(selectedNode.Parent);
               dtmSelDlg = new DTMSelectionDialog(dtmCatalog, senderItem.DtmItem);
             }
