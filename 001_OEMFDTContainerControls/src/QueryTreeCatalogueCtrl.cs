@@ -587,7 +587,9 @@ namespace OEMFDTContainer.Controls
 
       private void HandleLoadEvent(object sender, EventArgs e)
       {
-         if (DesignMode)
+         // Shown before Initialise or before the host has set a catalogue, the tree is filled
+         // later by SetDtmCatalogue.
+         if (DesignMode || (m_dtmCatalog == null) || (m_queryTree.Nodes.Count == 0))
          {
             return;
          }

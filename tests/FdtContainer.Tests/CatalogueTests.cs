@@ -70,6 +70,18 @@ public class CatalogueTests
             Host.Pump();
             Assert.True(selections > 0);
             Assert.Equal(row.Text, catalogue.GetCurrentlySelectedDevice().Name);
+
+            // Shown before the host hands it a catalogue, it is filled once the catalogue comes.
+            IDTMCatalogueControl early = new QueryTreeCatalogueCtrl();
+            early.Initialise();
+            Exception thrown = null;
+            System.Threading.ThreadExceptionEventHandler record = (s, e) => thrown = e.Exception;
+            Application.ThreadException += record;
+            Shown((Control)early);
+            Application.ThreadException -= record;
+            Assert.Null(thrown);
+            early.SetDtmCatalogue(host.Frame.GetDTMCatalog(DataAccessModeEnum.ReadOnly, null));
+            Assert.Equal(14, Find<ListView>((Control)early, "m_queryResultList").Items.Count);
         }
     }
 
