@@ -305,6 +305,8 @@ namespace MELVIRIX.FDConfigurator.ViewControls
             try
             {
                 retVal = RequestResult.None;
+                // A forced termination of the previous project does not carry over to this one.
+                forcedTerminationFlag = false;
                 // FrameProject must be set before the handlers are registered, since
                 // RegistFrameProjectEventHandlers subscribes to this.FrameProject's events.
                 this.FrameProject = frameProject;
@@ -335,7 +337,12 @@ namespace MELVIRIX.FDConfigurator.ViewControls
             finally
             {
                 // Runs on success and failure alike, so no progress dialog or runtime frame
-                // outlives this call; later progress events then find progressForm null.
+                // outlives this call; later progress events then find progressForm null. A failed
+                // open unhooks the project's progress again, as no close will.
+                if (RequestResult.Success != retVal)
+                {
+                    UnRegistFrameProjectEventHandlers();
+                }
                 this.RuntimeFrame = null;
                 progressForm = null;
             }
