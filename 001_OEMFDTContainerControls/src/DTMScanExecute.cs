@@ -102,12 +102,13 @@ namespace OEMFDTContainer.Controls
             }
             finally
             {
-                // Unsubscribing and nulling the form make any late callbacks return early, because
-                // the handlers check for a null form.
+                // Unsubscribing, disposing and nulling the form make any late callbacks return
+                // early, because the handlers check for a null form.
                 if (null != _progressForm)
                 {
                     _progressForm.ExecuteProcessingEvent -= StartDtmScanProcessEventHandler;
                     _progressForm.StopProcess -= StopDtmScanEventHandler;
+                    _progressForm.Dispose();
                     _progressForm = null;
                 }
             }

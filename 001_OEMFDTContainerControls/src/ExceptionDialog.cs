@@ -286,15 +286,17 @@ namespace OEMFDTContainer.Controls
 				}
 			}
 			
-			ExceptionDialog dlg = new ExceptionDialog();
-			dlg.SetException(message, exception);
-			if (owner == null)
+			using (ExceptionDialog dlg = new ExceptionDialog())
 			{
-				return dlg.ShowDialog();
-			}
-			else
-			{
-				return dlg.ShowDialog(owner);
+				dlg.SetException(message, exception);
+				if (owner == null)
+				{
+					return dlg.ShowDialog();
+				}
+				else
+				{
+					return dlg.ShowDialog(owner);
+				}
 			}
 		}
 

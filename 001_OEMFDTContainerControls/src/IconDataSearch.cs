@@ -79,7 +79,11 @@ namespace OEMFDTContainer.Controls
                     index = m_stdImageList.Images.Count;
                     // we need to produce an icon image with the correct size of the image list. 
                     // we can not simply use Add() because of protection of the icon in the image list.
-                    m_stdImageList.Images.Add(new Icon(icon, m_stdImageList.ImageSize));
+                    // The image list keeps its own copy, so the sized icon is released here.
+                    using (Icon sizedIcon = new Icon(icon, m_stdImageList.ImageSize))
+                    {
+                        m_stdImageList.Images.Add(sizedIcon);
+                    }
                 }
                 // A file is recorded only after it is added successfully. A failed file is tried
                 // again on every call.
@@ -121,7 +125,11 @@ namespace OEMFDTContainer.Controls
             index = m_stdImageList.Images.Count;
             // we need to produce an icon image with the correct size of the image list. 
             // we can not simply use Add() because of protection of the icon in the image list.
-            m_stdImageList.Images.Add(key.ToString(CultureInfo.InvariantCulture), new Icon(deviceIcon, m_stdImageList.ImageSize));
+            // The image list keeps its own copy, so the sized icon is released here.
+            using (Icon sizedIcon = new Icon(deviceIcon, m_stdImageList.ImageSize))
+            {
+                m_stdImageList.Images.Add(key.ToString(CultureInfo.InvariantCulture), sizedIcon);
+            }
             return index;
         }
     }

@@ -140,6 +140,14 @@ namespace OEMFDTContainer.Controls
                 // Any MAPI failure is reported only as false; the exception is discarded.
                 return false;
             }
+            finally
+            {
+                // A failure after SignOn, such as a cancelled mail window, still ends the session.
+                if (mapiSession.SessionID != 0)
+                {
+                    mapiSession.SignOff();
+                }
+            }
         }
 
         #endregion
