@@ -1907,7 +1907,7 @@ namespace OEMFDTContainer.Controls {
 
       foreach (var component in pathComponents) {
         var index = int.Parse(component);
-        parent = children[index];
+        parent = (0 <= index && index < children.Count) ? children[index] : null;
         if (parent == null) break;
 
         children = parent.Nodes;
@@ -2623,8 +2623,8 @@ namespace OEMFDTContainer.Controls {
             dtmProxy.ExecuteDefaultFunction();
           }
         }
-        catch (Exception) {
-          // Do nothing!
+        catch (Exception e) {
+          UtilityManager.LogEntryPointError(e, this.ParentForm);
         }
         finally {
           this.ParentForm.Cursor = preCursor;

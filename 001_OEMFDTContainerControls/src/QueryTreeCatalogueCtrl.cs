@@ -834,6 +834,7 @@ namespace OEMFDTContainer.Controls
          catch (Exception ex)
          {
             string message = ex.Message;
+            UtilityManager.LogEntryPointError(ex, ParentForm);
          }
          finally
          {
