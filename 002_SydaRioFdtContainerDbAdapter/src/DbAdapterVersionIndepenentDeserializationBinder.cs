@@ -20,7 +20,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         private static readonly Type BitmapListType = typeof(List<DtmBitmapItem>);
         private static readonly string BitmapListName = GetBitmapListName();
 
-        const string _pattern = @"SydaRio.FdtContainer.DbAdapter.DtmBitmapItem, SydaRio\.FdtContainer\.DbAdapter, Version=([1-9])\.([0-9]){1,2}\.([0-9]){1,6}\.([0-9]){1,7}, Culture=neutral, PublicKeyToken=ffa0f8a804da1931";
+        const string _pattern = @"SydaRio.FdtContainer.DbAdapter.DtmBitmapItem, SydaRio\.FdtContainer\.DbAdapter, Version=([1-9])\.([0-9]){1,2}\.([0-9]){1,6}\.([0-9]){1,7}, Culture=neutral, PublicKeyToken=(ffa0f8a804da1931|null)";
         const string _replacement = "SydaRio.FdtContainer.DbAdapter.DtmBitmapItem, SydaRio.FdtContainer.DbAdapter, Version=0.0.0.0, Culture=neutral, PublicKeyToken=ffa0f8a804da1931";
         private static readonly Regex _regexp = new Regex(_pattern, RegexOptions.Compiled);
 
@@ -41,7 +41,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                     knownTypeName = _regexp.Replace(knownTypeName, _replacement, 1);
                 }
 
-                if (String.Compare(knownType.Assembly.GetName().FullName, assemblyName, StringComparison.InvariantCulture) == 0 &&
+                if (String.Compare(knownType.Assembly.GetName().Name, new AssemblyName(assemblyName).Name, StringComparison.InvariantCulture) == 0 &&
                     String.Compare(knownTypeName, typeName, StringComparison.InvariantCulture) == 0)
                 {
                     Type type = BindToTypeUnsafe(assemblyName, typeName);

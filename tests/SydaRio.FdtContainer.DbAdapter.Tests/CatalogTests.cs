@@ -125,6 +125,22 @@ public class CatalogTests
     }
 
     [Fact]
+    public void ABitmapIndexOfAnotherAdapterVersionIsRead()
+    {
+        using (var ws = new Workspace())
+        {
+            using (var red = new Bitmap(2, 2))
+                Catalog(ws).SaveBitmaps(new ReadOnlyCollection<DtmCatalogBitmap>(new[] { new DtmCatalogBitmap(new FdtImageId("red"), red) }));
+            var index = Path.Combine(Path.GetDirectoryName(ws.CatalogPath), "Bitmaps", "BitmapInfo.dat");
+            var latin1 = System.Text.Encoding.GetEncoding(28591);
+            var name = typeof(SydaRio.FdtContainer.DbAdapter.DtmBitmapItem).Assembly.GetName();
+            var other = name.Name + ", Version=" + new Version(name.Version.Major + 1, 0, 0, 0);
+            File.WriteAllBytes(index, latin1.GetBytes(latin1.GetString(File.ReadAllBytes(index)).Replace(name.Name + ", Version=" + name.Version, other)));
+            Assert.Equal(new[] { new FdtImageId("red") }, Catalog(ws).LoadBitmapInfo());
+        }
+    }
+
+    [Fact]
     public void ABrokenBitmapIndexIsAReadError()
     {
         using (var ws = new Workspace())
