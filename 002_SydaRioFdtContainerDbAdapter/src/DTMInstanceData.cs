@@ -119,10 +119,13 @@ namespace SydaRio.FdtContainer.DbAdapter
                 {
                     throw new SydaRio.FdtContainer.DbAdapter.Exceptions.RemoveDTMInstanceDataRecordException(DbAdapterResource.RemoveDtmInstanceDataRecordExceptionDtmInstanceRecordDoesNotExist);
                 }
+                if (!IsLocked)
+                {
+                    throw new DataRecordNotLockedException(DbAdapterResource.DataRecordNotLockedExceptionCouldNotRemoveDtmInstanceData);
+                }
 
                 IDBRecord2 record = _dtmInstanceDataRecords[key] as IDBRecord2;
-                // A child record that is itself locked cannot be removed. The parent's own lock
-                // state is not checked here.
+                // A child record that is itself locked cannot be removed either.
                 if (record != null && record.IsLocked)
                 {
                     throw new SydaRio.FdtContainer.DbAdapter.Exceptions.RemoveLockedRecordException(DbAdapterResource.DataRecordNotLockedExceptionCouldNotRemoveDtmInstanceData);

@@ -100,6 +100,8 @@ public class TableTests
             Workspace.Locked(dtm.InstanceData, ws.User).AddRecord("k");
             Assert.Throws<AddDTMInstanceDataRecordException>(() => dtm.InstanceData.AddRecord("k"));
             Assert.Throws<RemoveDTMInstanceDataRecordException>(() => dtm.InstanceData.RemoveRecord("other"));
+            dtm.InstanceData.Unlock();
+            Assert.Throws<DataRecordNotLockedException>(() => dtm.InstanceData.RemoveRecord("k"));
 
             Workspace.Locked(dtm, ws.User);
             Assert.Throws<RemoveLockedRecordException>(() => project.DTMTable.RemoveDTM(id));
