@@ -105,7 +105,12 @@ namespace SydaRio.FdtContainer.DbAdapter.FileOperation
 
         private void LoadRemoteFileToLocal()
         {
-            File.Copy(_remoteFile, _tempPath, true);
+            // Reads through the held stream, as a second open of the file clashes with a held
+            // write handle.
+            using (var localStream = new FileStream(_tempPath, FileMode.Create, FileAccess.Write))
+            {
+                _remoteStream.CopyTo(localStream);
+            }
         }
 
         private void StoreLocalFileToRemote()
