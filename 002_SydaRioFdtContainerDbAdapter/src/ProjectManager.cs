@@ -6,7 +6,7 @@ namespace SydaRio.FdtContainer.DbAdapter
 {
     /// <summary>
     /// Keeps the project list by name in memory. Deletes of stored projects are held back until the
-    /// next save or flush.
+    /// next save or flush; closing the file or opening another drops them with the list.
     /// </summary>
     internal class ProjectManager
     {
@@ -67,6 +67,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_projectsLock)
             {
                 _projects.Clear();
+                _delayDeleteProjects.Clear();
             }
         }
         /// <summary>
@@ -226,6 +227,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_projectsLock)
             {
                 _projects.Clear();
+                _delayDeleteProjects.Clear();
                 IEnumerable<ProjectIdentity> idList = _dataManager.Projects;
                 if (idList == null)
                 {

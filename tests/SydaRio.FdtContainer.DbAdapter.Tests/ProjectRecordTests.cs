@@ -171,6 +171,24 @@ public class ProjectRecordTests
     }
 
     [Fact]
+    public void ADeleteLeftUnsavedAtCloseIsDropped()
+    {
+        using (var ws = new Workspace())
+        {
+            var file = ws.SavedProjectFile("a.sdf", "P");
+            var adapter = ws.NewAdapter();
+            adapter.Open(file, DataAccessModeEnum.Exclusive);
+            ((IDBAdapter2)adapter).DeleteProjectRecord("P");
+            adapter.Close();
+            adapter.Open(file, DataAccessModeEnum.Exclusive);
+            adapter.Save();
+            adapter.Close();
+            adapter.Open(file, DataAccessModeEnum.ReadOnly);
+            Assert.Equal(new[] { "P" }, adapter.ProjectNames);
+        }
+    }
+
+    [Fact]
     public void DeleteRefusesBadAndUnknownNames()
     {
         using (var ws = new Workspace())
