@@ -53,7 +53,11 @@ namespace SydaRio.FdtContainer.DbAdapter
                 return string.Empty;
             }
 
-            return File.ReadAllText(_dtmCatalogueLocation);
+            // Read under the content lock, so a Save running meanwhile is never read half written.
+            lock (_dtmCatalogueContentLock)
+            {
+                return File.ReadAllText(_dtmCatalogueLocation);
+            }
         }
 
         /// <summary>
