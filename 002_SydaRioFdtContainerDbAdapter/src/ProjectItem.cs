@@ -369,7 +369,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 case States.MemoryOnly:
                     // In MemoryOnly the record is kept and only its user detached, so the unsaved
                     // data survives for a later Save.
-                    _records[0].DetachUser();
+                    record.DetachUser();
                     break;
                 case States.DbOnly:
                     throw new System.InvalidOperationException("Dispose a not loaded record");

@@ -168,6 +168,22 @@ public class ProjectFileTests
     }
 
     [Fact]
+    public void RecordsClosedAfterADisconnectDetachTheirOwnUsers()
+    {
+        using (var ws = new Workspace())
+        {
+            var adapter = ws.NewAdapter();
+            adapter.Open(ws.SavedProjectFile("a.sdf", "P"), DataAccessModeEnum.ReadOnly);
+            var first = Workspace.Open(adapter, "P", ws.User, DataAccessModeEnum.ReadOnly);
+            var second = Workspace.Open(adapter, "P", new UserInformation(), DataAccessModeEnum.ReadOnly);
+            adapter.LoadAllDataAndDisconnectDb();
+            second.Dispose();
+            first.Dispose();
+            adapter.Close();
+        }
+    }
+
+    [Fact]
     public void CloseIsRefusedWhileAProjectRecordIsOpen()
     {
         using (var ws = new Workspace())
