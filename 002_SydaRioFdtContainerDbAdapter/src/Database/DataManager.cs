@@ -197,9 +197,10 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
         /// <param name="loadForSaveAs"></param>
         public void LoadProject(IProjectRecord2 projectRecord2, bool loadForSaveAs)
         {
-            try
+            // The caches are dropped under the same lock, so another load never loses its own.
+            lock (_dbLock)
             {
-                lock (_dbLock)
+                try
                 {
                     // Load all data into memory cache
                     _binaryDataCache = new BinaryDataCache(_projectDatabase.BinaryData.ToArray());
@@ -216,19 +217,19 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                     // Load Topology
                     LoadTopologyNodes(project.Id, projectRecord2.TopologyTable);
                 }
-            }
-            finally
-            {
-                _binaryDataCache = null;
-                _xmlDataCache = null;
+                finally
+                {
+                    _binaryDataCache = null;
+                    _xmlDataCache = null;
+                }
             }
         }
 
         public void LoadAllProjectData(IProjectRecord2 projectRecord2)
         {
-            try
+            lock (_dbLock)
             {
-                lock (_dbLock)
+                try
                 {
                     // Load all data into memory cache
                     _binaryDataCache = new BinaryDataCache(_projectDatabase.BinaryData.ToArray());
@@ -239,11 +240,11 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                     // Load DTM
                     LoadAllDtmData(project.Id, projectRecord2.DTMTable);
                 }
-            }
-            finally
-            {
-                _binaryDataCache = null;
-                _xmlDataCache = null;
+                finally
+                {
+                    _binaryDataCache = null;
+                    _xmlDataCache = null;
+                }
             }
         }
 
