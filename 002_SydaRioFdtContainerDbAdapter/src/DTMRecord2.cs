@@ -16,14 +16,16 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         private readonly IDTMInstanceData _dtmInstanceData;
         /// <summary>
-        /// Separate locks let engineering data and custom attributes be written at the same time,
-        /// while both writers still set the shared dirty flag.
+        /// Separate locks let engineering data and custom attributes be written at the same time;
+        /// each has its own dirty flag (_isDirty for the engineering data), so loading one never
+        /// clears a change of the other.
         /// </summary>
         private readonly object _engineeringDataLock;
         private readonly object _customAttributesLock;
         private string _customAttributes;
         private byte[] _engineeringData;
         private bool _isDirty;
+        private bool _isCustomAttributesDirty;
         #endregion
 
         #region Constructors and Destructors
@@ -44,6 +46,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             // A new record starts dirty so that its first save writes it even if it was never
             // changed.
             _isDirty = true;
+            _isCustomAttributesDirty = true;
         }
 
         #endregion
@@ -113,7 +116,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_customAttributesLock)
             {
                 _customAttributes = customAttributesData;
-                _isDirty = true;
+                _isCustomAttributesDirty = true;
             }
             RaiseDataChangedEvent();
         }
@@ -131,7 +134,7 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         internal bool IsDirty()
         {
-            return _isDirty;
+            return _isDirty || _isCustomAttributesDirty;
         }
 
         /// <summary>
@@ -156,10 +159,8 @@ namespace SydaRio.FdtContainer.DbAdapter
         {
             lock (_customAttributesLock)
             {
-                // Clears the same flag as loading engineering data, so whichever load runs last
-                // decides the flag and can clear a change made to the other value.
                 _customAttributes = customAttributesData;
-                _isDirty = false;
+                _isCustomAttributesDirty = false;
             }
         }
 

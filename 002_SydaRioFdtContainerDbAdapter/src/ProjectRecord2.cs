@@ -12,6 +12,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         private byte[] _projectData;
         private string _customAttributes;
         private bool _isDirty;
+        private bool _isCustomAttributesDirty;
 
         public ProjectRecord2(ProjectIdentity projectIdentity, UserInformation userInformation, 
             DataAccessModeEnum dataAccessMode, string bulkDataPath) : base()
@@ -29,6 +30,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             _customAttributesLock = new object();
 
             _isDirty = true;
+            _isCustomAttributesDirty = true;
         }
 
         public event ProjectRecord2Disposing Disposing;
@@ -106,7 +108,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_customAttributesLock)
             {
                 _customAttributes = xmlCustomAttributes;
-                _isDirty = true;
+                _isCustomAttributesDirty = true;
             }
 
             RaiseDataChangedEvent();
@@ -128,7 +130,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         /// <returns>true, if it was changed</returns>
         public bool IsDirty()
         {
-            return _isDirty;
+            return _isDirty || _isCustomAttributesDirty;
         }
 
         /// <summary>
@@ -168,7 +170,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_customAttributesLock)
             {
                 _customAttributes = customAttributesData;
-                _isDirty = false;
+                _isCustomAttributesDirty = false;
             }
         }
 

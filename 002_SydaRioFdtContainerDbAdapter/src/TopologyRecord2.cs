@@ -12,6 +12,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
         private byte[] _engineeringData;
         private string _customAttributesData;
         private bool _isDirty;
+        private bool _isCustomAttributesDirty;
 
         public TopologyRecord2(string nodeId) {
             NodeID = nodeId;
@@ -19,6 +20,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
             _customAttributesDataLock = new object();
             // New records start dirty. Records filled through an Internal setter start clean.
             _isDirty = true;
+            _isCustomAttributesDirty = true;
         }
 
         #region ITopologyRecord2 Members
@@ -30,8 +32,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
                 throw new Exceptions.DataRecordNotLockedException(DbAdapterResource.DataRecordNotLockedExceptionCouldNotSaveTopologyEngineeringData);
             }
             lock (_engineeringDataLock) {
-                // Both fields share one _isDirty flag, so either Internal setter clears it for
-                // both.
+                // _isDirty marks the engineering data; the custom attributes have their own flag.
                 _engineeringData = engineeringData;
                 _isDirty = true;
             }
@@ -52,7 +53,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
             }
             lock (_customAttributesDataLock) {
                 _customAttributesData = customAttributesData;
-                _isDirty = true;
+                _isCustomAttributesDirty = true;
             }
             RaiseDataChangedEvent();
         }
@@ -64,7 +65,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
         #endregion
 
         internal bool IsDirty() {
-            return _isDirty;
+            return _isDirty || _isCustomAttributesDirty;
         }
 
         internal void InternalSetEnigneeringData(byte[] data) {
@@ -77,7 +78,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
         internal void InternalSetCustomAttributes(string customAttributesData) {
             lock (_customAttributesDataLock) {
                 _customAttributesData = customAttributesData;
-                _isDirty = false;
+                _isCustomAttributesDirty = false;
             }
         }
     }
