@@ -147,7 +147,10 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         public bool DoesInstanceDataExist(string key)
         {
-            return _dtmInstanceDataRecords.ContainsKey(key);
+            lock (((System.Collections.ICollection)_dtmInstanceDataRecords).SyncRoot)
+            {
+                return _dtmInstanceDataRecords.ContainsKey(key);
+            }
         }
 
         #endregion IDTMInstanceData Members

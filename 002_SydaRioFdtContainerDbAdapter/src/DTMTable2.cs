@@ -89,12 +89,18 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         public int Count()
         {
-            return _dtmRecords.Count;
+            lock (((System.Collections.ICollection)_dtmRecords).SyncRoot)
+            {
+                return _dtmRecords.Count;
+            }
         }
 
         public bool DoesDtmIdExist(string dtmId)
         {
-            return _dtmRecords.ContainsKey(dtmId);
+            lock (((System.Collections.ICollection)_dtmRecords).SyncRoot)
+            {
+                return _dtmRecords.ContainsKey(dtmId);
+            }
         }
     }
 }

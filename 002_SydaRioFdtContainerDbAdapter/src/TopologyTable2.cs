@@ -132,7 +132,8 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         public bool DoesNodeIdExist(string nodeId)
         {
-            return _topologyRecords.ContainsKey(nodeId);
+            lock ((_topologyRecords as ICollection).SyncRoot)
+                return _topologyRecords.ContainsKey(nodeId);
         }
     }
 }
