@@ -56,7 +56,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 lock (_dbLock)
                 {
                     return _projectDatabase.Projects
-                        .Select(p => new ProjectIdentity(p.ProjectName, p.ProjectId, p.MajorVersion, p.MinorVersion));
+                        .Select(p => new ProjectIdentity(p.ProjectName, p.ProjectId, p.MajorVersion, p.MinorVersion)).ToList();
                 }
             }
         }
