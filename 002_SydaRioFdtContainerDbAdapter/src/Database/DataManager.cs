@@ -84,7 +84,8 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
 
             var data = new byte[stream.Length];
             int loadedLength = stream.Read(data, 0, (int)stream.Length);
-            if (loadedLength != stream.Length)
+            stream.Dispose();
+            if (loadedLength != data.Length)
             {
                 throw new CreateProjectRecordException(DbAdapterResource.CreateProjectRecordExceptionLoadedDataLengthDoesNotMatchActualValue);
             }
