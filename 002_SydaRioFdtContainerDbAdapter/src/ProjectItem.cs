@@ -110,13 +110,18 @@ namespace SydaRio.FdtContainer.DbAdapter
             out UserInformation[] competitiveUser)
         {
             // A refusal returns null and fills competitiveUser with the current holders, or leaves
-            // it null when nobody has the project open.
-            if (!OpenAccessValid(userInformation, dataAccessMode, out competitiveUser))
+            // it null when nobody has the project open. The check and the new record share one
+            // lock, so two opens at the same time cannot both pass it.
+            ProjectRecord2 record;
+            lock (_recordsLock)
             {
-                return null;
-            }
+                if (!OpenAccessValid(userInformation, dataAccessMode, out competitiveUser))
+                {
+                    return null;
+                }
 
-            var record = CreateNewRecord(userInformation, dataAccessMode);
+                record = CreateNewRecord(userInformation, dataAccessMode);
+            }
             try
             {
                 // On a load failure the record is unregistered before disposal, so the Disposing
