@@ -196,8 +196,10 @@ namespace OEMFDTContainer.Controls
         }
 
         /// <summary>
-        /// A close the scan did not ask for (Alt+F4, system menu) becomes a cancel request; the
-        /// StopProcess handler then closes the dialog through CloseForm.
+        /// A close the scan did not ask for (Alt+F4, the title bar's close box) becomes a cancel
+        /// request; the StopProcess handler then closes the dialog through CloseForm. The request
+        /// is posted, as under Mono a DialogResult set while this close is being cancelled does
+        /// not end the modal loop.
         /// </summary>
         private void ScanProgressForm_FormClosingEventHandler(object sender, FormClosingEventArgs e)
         {
@@ -207,7 +209,7 @@ namespace OEMFDTContainer.Controls
             }
 
             e.Cancel = true;
-            cancelButton_ClickEventHandler(cancelButton, EventArgs.Empty);
+            BeginInvoke(new EventHandler(cancelButton_ClickEventHandler), cancelButton, EventArgs.Empty);
         }
         #endregion
     }

@@ -369,7 +369,7 @@ public class DeviceTests
                 "[DP master] - RIO-8 Remote I/O Station - RIO-101*", "[HART master] - PT-200 Pressure Transmitter - PT-102*",
             }, iface.Nodes.Cast<TreeNode>().Select(n => n.Text));
 
-            // A scan run again finds the devices again; a state change after a cancelled run starts no scan.
+            // A scan run again finds the devices again; closing its window cancels it, and a state change then starts no scan.
             using (var catalog = host.Frame.GetDTMCatalog(DataAccessModeEnum.ReadOnly, null))
             {
                 var dtm = Proxy(plant[0]);
@@ -377,7 +377,7 @@ public class DeviceTests
                 dtm.Events.DTMStateChanged += scan.DTMStateHasChanged;
                 Assert.Equal(4, scan.ExecuteScan());
                 Assert.Equal(4, scan.ExecuteScan());
-                host.Expect<DTMScanProgressForm>(f => true, f => Press(f, "cancelButton"));
+                host.Expect<DTMScanProgressForm>(f => true, f => f.Close());
                 Assert.Equal(0, scan.ExecuteScan());
                 scan.DTMStateHasChanged(dtm, dtm.DTMID, DTMStateEnum.Online, null);
                 Host.Pump();
