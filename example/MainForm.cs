@@ -229,7 +229,7 @@ namespace FdtContainer.Example
         private void OpenInProjectViewDialog()
         {
             var name = _projectView.ProjectName;
-            if (name == null || !CloseProject(false))
+            if (string.IsNullOrEmpty(name) || !CloseProject(false))
                 return;
             using (var dialog = new ProjectViewDialog(this, true))
             using (var template = new StreamReader(typeof(ProjectView).Assembly.GetManifestResourceStream("MELVIRIX.FDConfigurator.ViewControls.Resources.DtmMenuTemplate.xml")))
