@@ -827,8 +827,9 @@ namespace OEMFDTContainer.Controls
                         {
                             // Template-only entries and documents have no executable function to compare.
                             var subFunction = subMenuItem.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction;
-                            if ((subFunction != null) && (eventArg.FunctionItem is Fdt.Dtm.Functions.ExecutableFunction) &&
-                                (subFunction.FunctionId == (eventArg.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction).FunctionId))
+                            var clickedFunction = eventArg.FunctionItem as Fdt.Dtm.Functions.ExecutableFunction;
+                            if ((subFunction != null) && (clickedFunction != null) &&
+                                (subFunction.FunctionId == clickedFunction.FunctionId))
                             {
                                 retValue = true;
                                 break;
