@@ -1,6 +1,5 @@
 using MELVIRIX.FDConfigurator.Forms;
 using MELVIRIX.FDConfigurator.Properties;
-using MELVIRIX.FDConfigurator.WpfControls;
 using OEMFDTContainer.Controls;
 using OEMFDTContainer.Runtime;
 using OEMFDTContainer.Runtime.Callbacks;
@@ -534,15 +533,15 @@ namespace MELVIRIX.FDConfigurator.ViewControls
         /// <summary>
         /// リソースのXMLデータ読み込み処理
         /// </summary>
-        /// <param name="filePath">リソースのXMLデータファイル</param>
+        /// <param name="resourceName">リソースのXMLデータファイル</param>
         /// <returns>XMLデータ</returns>
-        private string LoadXmlData(string filePath)
+        private string LoadXmlData(string resourceName)
         {
             string xml = string.Empty;
             // GetManifestResourceStream returns null for an unknown resource name and the
-            // StreamReader constructor then throws ArgumentNullException, so filePath must be the
+            // StreamReader constructor then throws ArgumentNullException, so resourceName must be the
             // full manifest resource name.
-            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(filePath))
+            using (Stream stream = Assembly.GetExecutingAssembly().GetManifestResourceStream(resourceName))
             {
                 using (StreamReader reader = new StreamReader(stream))
                 {
@@ -566,7 +565,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
             // replaced; for example "fdtConfiguration" becomes
             // networkView.GetMenuCaption("fdtConfiguration") unless that returns an empty string,
             // and any other caption is returned unchanged.
-            string retVal;
+            string menuCaption;
 
             // 呼び出し元から指定されたキャプションを取得する
             foreach (ApplicationIdType type in Enum.GetValues(typeof(ApplicationIdType)))
@@ -574,12 +573,12 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                 // Enumのメンバと同値であれば各機器プロジェクト用のキャプションに変更する
                 if (type.ToString() == caption)
                 {
-                    retVal = networkView.GetMenuCaption(caption);
+                    menuCaption = networkView.GetMenuCaption(caption);
 
                     // 各機器プロジェクト用のキャプションを指定する(変更対象のキャプションが存在しない場合、キャプションは変更しない)
-                    if (retVal != string.Empty)
+                    if (menuCaption != string.Empty)
                     {
-                        caption = retVal;
+                        caption = menuCaption;
                     }
                 }
             }
@@ -743,8 +742,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                 networkView.SaveProject(false);
 
                 // プロジェクト保存完了イベントの実行
-                string dataSourceName = FrameProject.ProjectName;
-                OnProjectSaved(dataSourceName);
+                OnProjectSaved(FrameProject.ProjectName);
             }
             catch (ProjectViewException ex)
             {
@@ -897,14 +895,14 @@ namespace MELVIRIX.FDConfigurator.ViewControls
             // Requires an open project: the tag comes from FrameProject.DTMs, so a call while
             // FrameProject is null throws.
             string name = this.FrameProject.DTMs[dtmId].TAG;
-            string caption2 = this.GetCaption(dtmId, caption);
+            string windowCaption = this.GetCaption(dtmId, caption);
 
             // Ampersands are removed, for example "&Configuration" becomes "Configuration".
-            caption2 = caption2.Replace("&", "");
+            windowCaption = windowCaption.Replace("&", "");
 
             // The title text is TitleSeparates followed by the caption; the tag is passed
             // separately as the name.
-            DtmUI dtmUI = new DtmUI(dtmId, functionId, name, FormResources.TitleSeparates + caption2, callback, sizable);
+            DtmUI dtmUI = new DtmUI(dtmId, functionId, name, FormResources.TitleSeparates + windowCaption, callback, sizable);
 
             // 画面のコントロールを表示する。
             if (!OnShowDtmUIEvent(dtmUI))
@@ -944,9 +942,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
         {
             // The returned object ignores every progress update and Dispose, and cancelCallback is
             // never called, so progress reported here is not shown anywhere.
-            ProgressUi progressUi = new ProgressUi();
-
-            return progressUi;
+            return new ProgressUi();
         }
 
         private class ProgressUi : Fdt.Frame.Ui.IProgressUi
@@ -1017,7 +1013,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
         /// <summary>
         /// 指定されたダイアログを表示する
         /// </summary>
-        /// <param name="stmId">フレームワーク内でSTMが使用する一意の識別子</param>
+        /// <param name="dtmId">フレームワーク内でDTMが使用する一意の識別子</param>
         /// <param name="text">表示するメッセージ</param>
         /// <param name="caption">キャプション</param>
         /// <param name="buttons">ダイアログ ボタンの種類</param>
@@ -1027,7 +1023,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
         /// <param name="helpContext">ID 付けられたヘルプ コンテキスト</param>
         /// <returns>結果メッセージ(ボタンの押下状態)を返す</returns>
         public OEMFDTContainer.Runtime.Callbacks.DTMDialog.ResultMessageEnum ShowDialog(
-            string stmId,
+            string dtmId,
             string text,
             string caption,
             OEMFDTContainer.Runtime.Callbacks.DTMDialog.MessageButtonsEnum buttons,
@@ -1092,7 +1088,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
 
             // Maps the requested default onto the buttons actually shown. Button2 marks the second
             // button for OKCancel and RetryCancel, the third for YesNoCancel and leaves the first
-            // for other sets; Button4 marks the second; Button2_SecondButton marks the first for
+            // for other sets; Button4 marks the second; DefaultButton marks the first for
             // RetryCancel and the second for all other sets.
             switch (defaultButton)
             {
@@ -1170,7 +1166,7 @@ namespace MELVIRIX.FDConfigurator.ViewControls
                                                     messageBoxIcon,
                                                     defaultBtn);
 
-            // Unknown is returned for DialogResult.None or any result without a counterpart.
+            // None is returned for DialogResult.None or any result without a counterpart.
             DTMDialog.ResultMessageEnum retResult = DTMDialog.ResultMessageEnum.None;
 
             switch (dlgResult)
