@@ -102,24 +102,24 @@ namespace OEMFDTContainer.Controls
 
             //DeviceClassification
             StringBuilder deviceClassificationBuilder = new StringBuilder();
-            foreach (DeviceClassificationEntry dVc in deviceTypeInfo.Classifications)
+            foreach (DeviceClassificationEntry classificationEntry in deviceTypeInfo.Classifications)
             {
                 // Empty classifications are skipped, and the separator is added only between kept
                 // entries, so no leading or doubled ", " can appear.
-                if (dVc.Classification != null && !string.IsNullOrEmpty(dVc.Classification))
+                if (classificationEntry.Classification != null && !string.IsNullOrEmpty(classificationEntry.Classification))
                 {
                     if (deviceClassificationBuilder.Length > 0)
                     {
                         deviceClassificationBuilder.Append(", ");
                     }
-                    deviceClassificationBuilder.Append(dVc.Classification);
+                    deviceClassificationBuilder.Append(classificationEntry.Classification);
                 }
             }
 
             string deviceInformation = GetDeviceTypeInformation(deviceTypeInfo.FDTXml);
            
             //create Devicepropertie object
-            DeviceProperties deviceInfoProperties = new DeviceProperties(deviceTypeInfo.Date,
+            return new DeviceProperties(deviceTypeInfo.Date,
                 deviceTypeInfo.Name,
                 deviceTypeInfo.Vendor.Name,
                 deviceTypeInfo.Version,
@@ -134,7 +134,6 @@ namespace OEMFDTContainer.Controls
                 (deviceTypeInfo.DTMType == Fdt.Dtm.DtmCategory.BtmDTM),
                 deviceInformation
                 );
-            return deviceInfoProperties;
         }
 
         private static string GetDeviceTypeInformation(string xmlDeviceTypeInfo)
@@ -580,8 +579,7 @@ namespace OEMFDTContainer.Controls
             // A null stored value leaves the description exactly as the caller created it.
             if (data != null)
             {
-                string[] projectDescription = InflateData(data);
-                projectProperties.ProjectDescription = projectDescription;
+                projectProperties.ProjectDescription = InflateData(data);
             }
         }
 

@@ -87,12 +87,12 @@ namespace OEMFDTContainer.Controls
                 using (FileStream fileStream = new FileStream(strFilePath, FileMode.Create, FileAccess.Write))
                 {
                     // Write setting
-                    XmlWriterSettings xRWtite = new XmlWriterSettings();                        // XMLWriter settings object
+                    XmlWriterSettings writerSettings = new XmlWriterSettings();                        // XMLWriter settings object
                     // The true argument makes the file start with a UTF-8 byte order mark.
                     Encoding utf8 =  new UTF8Encoding(true);                                    // UTF-8
-                    xRWtite.Encoding = utf8;                                                    // Output encoding
-                    xRWtite.NewLineChars = "\r\n";
-                    using (var writer = XmlWriter.Create(fileStream, xRWtite))
+                    writerSettings.Encoding = utf8;                                                    // Output encoding
+                    writerSettings.NewLineChars = "\r\n";
+                    using (var writer = XmlWriter.Create(fileStream, writerSettings))
                     {
                         // Until a topology node resolves, serialization is failed.
                         // the solution of solve(detailed https://connect.microsoft.com/VisualStudio/feedback/details/539178)

@@ -174,8 +174,7 @@ namespace OEMFDTContainer.Controls
                     MessageBox.Show(MessageFormatList[MessageCode.NothingDTM], strMessageTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                     break;
                 case MessageCode.Exception:
-                    string buff_message = string.Format(MessageFormatList[MessageCode.Exception], strFuncName, message);
-                    MessageBox.Show(buff_message, strMessageTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
+                    MessageBox.Show(string.Format(MessageFormatList[MessageCode.Exception], strFuncName, message), strMessageTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);
                     break;
                 case MessageCode.ExceedMax:
                     MessageBox.Show(MessageFormatList[MessageCode.ExceedMax], strMessageTitle, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Information);

@@ -44,8 +44,7 @@ namespace OEMFDTContainer.Controls
       if (eventArgs.Show)
       {
         // The invariant culture keeps the percent text the same in every locale.
-        string s = string.Format(CultureInfo.InvariantCulture, "{0}%", eventArgs.Progress);
-        m_progressLabel.Text = s;
+        m_progressLabel.Text = string.Format(CultureInfo.InvariantCulture, "{0}%", eventArgs.Progress);
         // ProgressBar.Value throws if Progress is outside Minimum..Maximum (0..100 by default).
         // For example, Progress 42 gives "42%" and a bar at 42.
         m_progressBar.Value = eventArgs.Progress;
@@ -132,13 +131,13 @@ namespace OEMFDTContainer.Controls
 		private void RegisterForProjectEvents()
 		{
       FrameProject.Events.Progress += new Runtime.ProgressEventHandler(OnFrameProjectProgress);
-      ((Runtime.DTMProxyEvents)FrameProject.DTMs.Events).DTMError += new Runtime.DTMErrorEventHandler(this.DTMError);
+      FrameProject.DTMs.Events.DTMError += new Runtime.DTMErrorEventHandler(this.DTMError);
 		}
 
 		private void UnregisterFromProjectEvents()
 		{
       FrameProject.Events.Progress -= new Runtime.ProgressEventHandler(OnFrameProjectProgress);
-      ((Runtime.DTMProxyEvents)FrameProject.DTMs.Events).DTMError -= new Runtime.DTMErrorEventHandler(this.DTMError);
+      FrameProject.DTMs.Events.DTMError -= new Runtime.DTMErrorEventHandler(this.DTMError);
 		}
 
 		private void InitializeComponent()
@@ -402,7 +401,7 @@ namespace OEMFDTContainer.Controls
           "due to timeouts and may leave the DTM, UI and / or application in " +
           "an unstable state.\n\n" +
           "Do you want to force the closure of this user interface?",
-          ((Fdt.Dtm.Functions.FunctionItem)uiFunction).Label, dtmTag);
+          uiFunction.Label, dtmTag);
 
         // No is the default button, so pressing Enter does not force the closure.
         DialogResult dlgResult = 
@@ -417,7 +416,7 @@ namespace OEMFDTContainer.Controls
           "expected ",
           "- according FDT behavior - ",
           string.Empty,
-          ((Fdt.Dtm.Functions.FunctionItem)uiFunction).Label, dtmTag);
+          uiFunction.Label, dtmTag);
 
         // Expected failures are only reported. With a single OK button the result is never Yes, so
         // this branch does not ask for a forced closure.
@@ -682,12 +681,12 @@ namespace OEMFDTContainer.Controls
     {
       get
       {
-        return this.arr_pp_proj_descr;
+        return this.m_projectDescription;
       }
 
       set
       {
-        this.arr_pp_proj_descr = value;
+        this.m_projectDescription = value;
       }
     }
 
@@ -696,7 +695,7 @@ namespace OEMFDTContainer.Controls
 
     #region Fields
 
-    private string[] arr_pp_proj_descr;
+    private string[] m_projectDescription;
 
     #endregion Fields
   }

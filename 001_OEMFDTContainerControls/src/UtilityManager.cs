@@ -62,8 +62,7 @@ namespace OEMFDTContainer.Controls
             string contextID = string.Empty;
 
             //look up control's name use to lookup context ID value
-            bool helpAvailable = GetHelpData(controlRequiringHelp.Name, ref helpFile, ref contextID);
-            return helpAvailable;
+            return GetHelpData(controlRequiringHelp.Name, ref helpFile, ref contextID);
         }
 
         #endregion // IsHelpAvailableForControl

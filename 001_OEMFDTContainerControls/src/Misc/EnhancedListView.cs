@@ -12,12 +12,12 @@ namespace OEMFDTContainer.Controls.Misc
         private const int WmHscroll = 0x0114;
         private const int WmVscroll = 0x0115;
 
-        private readonly bool _isRuningXp;
+        private readonly bool _isRunningXp;
 
         public EnhancedListView()
         {
             OperatingSystem osInfo = Environment.OSVersion;
-            _isRuningXp = ((osInfo.Platform == PlatformID.Win32NT) && (osInfo.Version.Major == 5) && (osInfo.Version.Minor != 0));
+            _isRunningXp = ((osInfo.Platform == PlatformID.Win32NT) && (osInfo.Version.Major == 5) && (osInfo.Version.Minor != 0));
         }
 
         protected override void WndProc(ref Message msg)
@@ -25,7 +25,7 @@ namespace OEMFDTContainer.Controls.Misc
             // handle scroll controls if displaying a list view with scroll bars
             if ((msg.Msg == WmHscroll) || (msg.Msg == WmVscroll))
             {
-                if (_isRuningXp)
+                if (_isRunningXp)
                 {
                     // Invalidate only queues the repaint, which happens after the default scroll
                     // handling below.

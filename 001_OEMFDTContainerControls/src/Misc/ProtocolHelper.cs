@@ -34,8 +34,7 @@ namespace OEMFDTContainer.Controls.Misc
                 return listProtocols[0];
             }
 
-            String formattedProtocols = String.Join(",", listProtocols.ToArray());
-            return formattedProtocols;
+            return String.Join(",", listProtocols.ToArray());
         }  
 
         private static String GenerateFilterExpressionForProtocolIds(IEnumerable<BusCategory> busCategories)
@@ -59,8 +58,7 @@ namespace OEMFDTContainer.Controls.Misc
                 return protocolIds[0];
             }
 
-            String formattedProtocols = String.Join(" OR ", protocolIds.ToArray());
-            return formattedProtocols;            
+            return String.Join(" OR ", protocolIds.ToArray());
         }
     }
 }
