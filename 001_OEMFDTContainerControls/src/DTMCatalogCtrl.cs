@@ -329,9 +329,9 @@ namespace OEMFDTContainer.Controls
         {
             StringBuilder protStr = new StringBuilder();
             // Protocols of all device types of the DTM are joined into one string.
-            DTMCatalogData.DeviceTypeInfoEntry[] timeEntry = info.DeviceTypes;
+            DTMCatalogData.DeviceTypeInfoEntry[] deviceTypes = info.DeviceTypes;
 
-            foreach (DTMCatalogData.DeviceTypeInfoEntry infoLine in timeEntry)
+            foreach (DTMCatalogData.DeviceTypeInfoEntry infoLine in deviceTypes)
             {
                 this.MakeProtocolList(infoLine, ref protStr);
             }
@@ -696,9 +696,9 @@ namespace OEMFDTContainer.Controls
         /// </summary>
         private void MakeProtocolList(DTMCatalogData.DeviceTypeInfoEntry info, ref StringBuilder protStr)
         {
-            DTMCatalogData.ProtocolEntry[] timeEntry = info.SupportedProtocols;
+            DTMCatalogData.ProtocolEntry[] protocols = info.SupportedProtocols;
 
-            foreach (DTMCatalogData.ProtocolEntry protEntry in timeEntry)
+            foreach (DTMCatalogData.ProtocolEntry protEntry in protocols)
             {
                 if (protStr.Length > 0)
                 {
@@ -708,9 +708,9 @@ namespace OEMFDTContainer.Controls
                 protStr.Append(protEntry.Name);
             }
 
-            timeEntry = info.RequiredProtocols;
+            protocols = info.RequiredProtocols;
 
-            foreach (DTMCatalogData.ProtocolEntry protEntry in timeEntry)
+            foreach (DTMCatalogData.ProtocolEntry protEntry in protocols)
             {
                 if (protStr.Length > 0)
                 {

@@ -297,8 +297,7 @@ namespace OEMFDTContainer.Controls
         {
             // The tag must not be null; ChannelID is stored as the tag, and ToString would throw
             // on null.
-            string channelId = item.Tag.ToString();
-            m_selectedChannelId = channelId;
+            m_selectedChannelId = item.Tag.ToString();
             // Setting OK here makes the auto-select path return OK, just as an OK button click
             // would.
             DialogResult = DialogResult.OK;
@@ -426,13 +425,13 @@ namespace OEMFDTContainer.Controls
             // For example, a 400 pixel list with a 4 pixel border gives 200 and 196.
             int totalWidth = m_channelList.Width;
 
-            double colPercent = totalWidth * 0.5;
-            double channelPercent = totalWidth * 0.5;
+            double channelWidth = totalWidth * 0.5;
+            double protocolWidth = totalWidth * 0.5;
 
             int borderToRemove = SystemInformation.FrameBorderSize.Width;
 
-            channelHeader.Width = (int)Math.Round(colPercent);
-            protocolHeader.Width = (int)Math.Round(channelPercent) - borderToRemove;
+            channelHeader.Width = (int)Math.Round(channelWidth);
+            protocolHeader.Width = (int)Math.Round(protocolWidth) - borderToRemove;
 
             Refresh();
         }

@@ -21,7 +21,7 @@ namespace OEMFDTContainer.Controls
         private const String SubMenu = "SubMenu";
         private const String DTMFunctions = "DTMFunctions";
 
-        private const String ApplIdForFdtConfigration = "fdtConfiguration";
+        private const String ApplIdForFdtConfiguration = "fdtConfiguration";
         #endregion
 
         #region "Component Designer"
@@ -243,7 +243,7 @@ namespace OEMFDTContainer.Controls
             var item = menu as DTMMenuItem;
             if ((item != null) && (item.UniqueName == id))
             {
-                return (MenuItem)menu;
+                return item;
             }
 
             foreach (MenuItem menuItem in menu.MenuItems)
@@ -590,9 +590,9 @@ namespace OEMFDTContainer.Controls
         /// Set DTMMenuItem as visible and enabled or not
         /// </summary>
         /// <param name="menu"></param>
-        /// <param name="status"></param>
+        /// <param name="functionItem"></param>
         /// <returns></returns>
-        Boolean SetStatus(Menu menu, Fdt.Dtm.Functions.FunctionItem status)
+        Boolean SetStatus(Menu menu, Fdt.Dtm.Functions.FunctionItem functionItem)
         {
             if (menu.GetType() != typeof(DTMMenuItem))
             {
@@ -600,7 +600,7 @@ namespace OEMFDTContainer.Controls
             }
             var menuItem = (DTMMenuItem)menu;
 
-            menuItem.Enabled = status.Enabled;
+            menuItem.Enabled = functionItem.Enabled;
             var m = menuItem.Parent as DTMMenuItem;
             if (m != null)
             {
@@ -609,7 +609,7 @@ namespace OEMFDTContainer.Controls
                     m.Enabled = m.MenuItems.Cast<MenuItem>().Any(item => item.Enabled);
                 }
             }
-            menuItem.Visible = !status.Hidden;
+            menuItem.Visible = !functionItem.Hidden;
             return true;
         }
 
@@ -647,7 +647,7 @@ namespace OEMFDTContainer.Controls
                     string caption = string.IsNullOrEmpty(searchedItem.Label) ? "### Empty Label In Function Item" : searchedItem.Label;
                     var parentMenu = (this._additionalCommandBranch != null)  && !isFunctionGroup? this._additionalCommandBranch : parent;
                     var functionGroupMenu = this.MakeOrUseMenuItem(parentMenu, applId, caption, searchedItem.Descriptor);
-                    this.InsertDataFunctions(functionGroupMenu, (searchedItem as Fdt.Dtm.Functions.FunctionGroup).FunctionItems, true);
+                    this.InsertDataFunctions(functionGroupMenu, fg.FunctionItems, true);
                     this.SetStatus(functionGroupMenu, searchedItem);
                 }
             }
@@ -821,7 +821,7 @@ namespace OEMFDTContainer.Controls
                 foreach (MenuItem item in (this._additionalCommandBranch != null ? this._additionalCommandBranch.Parent : this._menu).MenuItems)
                 {
                     // [start] check for fdtConfiguration is from experiences with VARAN DTM which has ApplId fdtConfiguration
-                    if ((item is DTMMenuItem) && (ApplIdForFdtConfigration == (item as DTMMenuItem).ApplID))
+                    if ((item is DTMMenuItem) && (ApplIdForFdtConfiguration == (item as DTMMenuItem).ApplID))
                     {
                         foreach (DTMMenuItem subMenuItem in item.MenuItems)
                         {
@@ -843,7 +843,7 @@ namespace OEMFDTContainer.Controls
             else
             {
                 // Config is selected from standard commands
-                if (ApplIdForFdtConfigration == eventArg.ApplId)
+                if (ApplIdForFdtConfiguration == eventArg.ApplId)
                 {
                     retValue = true;
                 }

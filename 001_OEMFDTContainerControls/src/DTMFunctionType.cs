@@ -5,10 +5,10 @@ namespace OEMFDTContainer.Controls
     /// </summary>
     public enum DTMFunctionType
     {
+        Functions = 0,
         /// <summary>
         /// The constructor of DTMFunctionMenuClickedEventArgs never produces StandardFunctions.
         /// </summary>
-        Functions = 0,
         StandardFunctions = 1,
         Function = 2,
         StandardFunction = 3,

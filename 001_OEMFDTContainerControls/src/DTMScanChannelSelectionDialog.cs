@@ -241,7 +241,6 @@ namespace OEMFDTContainer.Controls
                 {
                     var formattedProtocolList = ProtocolHelper.FormatProtocolList(dtmCatalogue, supportedProtocols);
 
-                    var channelId = channel.ChannelID;
                     var channelLabel = channel.ChannelLabel;
 
                     var item = new ListViewItem(new[] { channelLabel, formattedProtocolList });
@@ -274,13 +273,13 @@ namespace OEMFDTContainer.Controls
             var width = this.m_channelList.Width;
             // Each column gets half the list width, and the protocol column gives up the frame
             // border width; a width of 400 with a border of 4 gives 200 and 196.
-            var w1 = width * 0.5;
-            var w2 = width * 0.5;
+            var channelWidth = width * 0.5;
+            var protocolWidth = width * 0.5;
 
             var borderSize = SystemInformation.FrameBorderSize.Width;
 
-            this.channelHeader.Width = (int)Math.Round(w1);
-            this.protocolHeader.Width = (int)Math.Round(w2) - borderSize;
+            this.channelHeader.Width = (int)Math.Round(channelWidth);
+            this.protocolHeader.Width = (int)Math.Round(protocolWidth) - borderSize;
             this.Refresh();
         }
         #endregion

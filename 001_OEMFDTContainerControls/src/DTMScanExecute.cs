@@ -67,7 +67,7 @@ namespace OEMFDTContainer.Controls
         /// <returns>Number of scanned devices if successful, otherwise 0</returns>
         public int ExecuteScan()
         {
-            int scanKeyCount = 0;
+            int scannedDeviceCount = 0;
             try
             {
                 // Results and indexes from an earlier call are reset, so a second call on the same
@@ -92,7 +92,7 @@ namespace OEMFDTContainer.Controls
                 {
                     foreach (DTMScannedChannel scannedChannel in this.ScannedChannelList)
                     {
-                        scanKeyCount += scannedChannel.ScannedDeviseList.Count;
+                        scannedDeviceCount += scannedChannel.ScannedDeviseList.Count;
                     }
                 }
             }
@@ -113,7 +113,7 @@ namespace OEMFDTContainer.Controls
                 }
             }
 
-            return scanKeyCount;
+            return scannedDeviceCount;
         }
         /// <summary>
         /// Start scan process of one protocol of channel
@@ -234,13 +234,13 @@ namespace OEMFDTContainer.Controls
 
             for (int i = 0; i < scanResult.ScanIdentificationInfos.Length; i++)
             {
-                List<string> idValues = null;
+                List<string> scannedIdValues = null;
                 try
                 {
                     // Any missing or non-matching identification attribute makes the cast or
                     // member access throw; that device is skipped without setting the unregistered
                     // flag.
-                    idValues = new List<string>() { ((IdentAttribute)((GeneralDeviceIdentificationInfo)scanResult.ScanIdentificationInfos[i]).IdHardwareRevision).Value,
+                    scannedIdValues = new List<string>() { ((IdentAttribute)((GeneralDeviceIdentificationInfo)scanResult.ScanIdentificationInfos[i]).IdHardwareRevision).Value,
                                                     ((IdentAttribute)((GeneralDeviceIdentificationInfo)scanResult.ScanIdentificationInfos[i]).IdSoftwareRevision).Value,
                                                     ((IdentAttribute)((GeneralDeviceIdentificationInfo)scanResult.ScanIdentificationInfos[i]).IdBusProtocolVersion).Value,
                                                     ((IdentAttribute)((GeneralDeviceIdentificationInfo)scanResult.ScanIdentificationInfos[i]).IdType).Value,
@@ -251,11 +251,11 @@ namespace OEMFDTContainer.Controls
                     continue;
                 }
 
-                // weight0 is the best match count so far, weight1 its position bitmask, and
-                // deviceBuff the device type that holds them.
-                int weight0 = 0;
-                int weight1 = 0;
-                DTMCatalogData.DeviceTypeInfoEntry deviceBuff = null;
+                // The best match so far: its count, its position bitmask and the device type that
+                // holds them.
+                int bestMatchCount = 0;
+                int bestMatchMask = 0;
+                DTMCatalogData.DeviceTypeInfoEntry bestDeviceType = null;
 
                 // The catalog is queried again for every scanned device, always as a master-type
                 // bus category built from the protocol currently being scanned.
@@ -267,10 +267,10 @@ namespace OEMFDTContainer.Controls
                 {
                     foreach (DTMCatalogData.DeviceIdentificationEntry iden in entry.DeviceIdentifications)
                     {
-                        List<string> idValues1 = null;
+                        List<string> catalogIdValues = null;
                         try
                         {
-                            idValues1 = new List<string>() { iden.HardwareRevision.Value, 
+                            catalogIdValues = new List<string>() { iden.HardwareRevision.Value, 
                                                              iden.SoftwareRevision.Value,
                                                              iden.BusProtocolVersion.Value,
                                                              iden.DeviceTypeId.Value,
@@ -281,55 +281,55 @@ namespace OEMFDTContainer.Controls
                             continue;
                         }
 
-                        int weight = 0;
-                        int weight2 = 0;
+                        int matchCount = 0;
+                        int matchMask = 0;
                         // Scoring compares the five identification values position by position:
                         // hardware revision, software revision, bus protocol version, device type,
                         // manufacturer. Empty scanned values are skipped, so they neither count
                         // for nor against a candidate.
-                        for (int i1 = 0; i1 < idValues.Count; i1++)
+                        for (int i1 = 0; i1 < scannedIdValues.Count; i1++)
                         {
-                            if (string.Empty == idValues[i1])
+                            if (string.Empty == scannedIdValues[i1])
                             {
                                 continue;
                             }
-                            if (idValues[i1] == idValues1[i1])
+                            if (scannedIdValues[i1] == catalogIdValues[i1])
                             {
-                                weight++;
+                                matchCount++;
                                 // The bitmask ranks matches of equal count by position: a later
                                 // field outweighs all earlier ones together. For example, matching
                                 // manufacturer and device type gives 8 + 16 = 24, which beats
                                 // hardware plus software revision at 1 + 2 = 3.
-                                weight2 += (int)(Math.Pow(2, i1));
+                                matchMask += (int)(Math.Pow(2, i1));
                             }
                         }
 
                         // A higher match count always wins; the bitmask only breaks ties. Because
-                        // weight0 starts at 0, a catalog identification is taken only when at least
-                        // one value matches, so deviceBuff stays null for a device no catalog
-                        // identification matches at all.
-                        if (weight0 < weight)
+                        // bestMatchCount starts at 0, a catalog identification is taken only when at
+                        // least one value matches, so bestDeviceType stays null for a device no
+                        // catalog identification matches at all.
+                        if (bestMatchCount < matchCount)
                         {
-                            weight0 = weight;
-                            weight1 = weight2;
-                            deviceBuff = iden.DeviceTypes;
+                            bestMatchCount = matchCount;
+                            bestMatchMask = matchMask;
+                            bestDeviceType = iden.DeviceTypes;
                         }
-                        else if (weight0 == weight)
+                        else if (bestMatchCount == matchCount)
                         {
                             // Strictly greater keeps the earlier entry on a full tie, so catalog
                             // order decides between identical scores.
-                            if (weight2 > weight1)
+                            if (matchMask > bestMatchMask)
                             {
-                                weight1 = weight2;
-                                deviceBuff = iden.DeviceTypes;
+                                bestMatchMask = matchMask;
+                                bestDeviceType = iden.DeviceTypes;
                             }
                         }
                     }
                 }
 
-                if (null != deviceBuff)
+                if (null != bestDeviceType)
                 {
-                    scannedDevices.Add(deviceBuff);
+                    scannedDevices.Add(bestDeviceType);
                 }
                 else
                 {
@@ -361,10 +361,10 @@ namespace OEMFDTContainer.Controls
 
             for (int i = 0; i < scanResult.ScanInfos.Count; i++)
             {
-                List<string> idValues = null;
+                List<string> scannedIdValues = null;
                 try
                 {
-                    idValues = new List<string>() { scanResult.ScanInfos[i].HardwareRevision.Value,
+                    scannedIdValues = new List<string>() { scanResult.ScanInfos[i].HardwareRevision.Value,
                                                     scanResult.ScanInfos[i].SoftwareRevision.Value,
                                                     scanResult.ScanInfos[i].DeviceSpecificProperties[0].Value,
                                                     scanResult.ScanInfos[i].DeviceTypeId.Value,
@@ -375,9 +375,9 @@ namespace OEMFDTContainer.Controls
                     continue;
                 }
 
-                int weight0 = 0;
-                int weight1 = 0;
-                DTMCatalogData.DeviceTypeInfoEntry deviceBuff = null;
+                int bestMatchCount = 0;
+                int bestMatchMask = 0;
+                DTMCatalogData.DeviceTypeInfoEntry bestDeviceType = null;
 
                 BusCategory protocol = _scanChannelList[_scanChannelIndex].SupportedProtocols[_scanProtocolIndex];
                 BusCategory busCategory = new BusCategory(protocol.ProtocolId, protocol.ProtocolName, BusCategory.CategoryType.MASTER);
@@ -387,10 +387,10 @@ namespace OEMFDTContainer.Controls
                 {
                     foreach (DTMCatalogData.DeviceIdentificationEntry iden in entry.DeviceIdentifications)
                     {
-                        List<string> idValues1 = null;
+                        List<string> catalogIdValues = null;
                         try
                         {
-                            idValues1 = new List<string> { iden.HardwareRevision.Value,
+                            catalogIdValues = new List<string> { iden.HardwareRevision.Value,
                                                            iden.SoftwareRevision.Value,
                                                            iden.BusProtocolVersion.Value,
                                                            iden.DeviceTypeId.Value,
@@ -401,41 +401,41 @@ namespace OEMFDTContainer.Controls
                             continue;
                         }
 
-                        int weight = 0;
-                        int weight2 = 0;
-                        for (int i1 = 0; i1 < idValues.Count; i1++)
+                        int matchCount = 0;
+                        int matchMask = 0;
+                        for (int i1 = 0; i1 < scannedIdValues.Count; i1++)
                         {
-                            if (string.Empty == idValues[i1])
+                            if (string.Empty == scannedIdValues[i1])
                             {
                                 continue;
                             }
-                            if (idValues[i1] == idValues1[i1])
+                            if (scannedIdValues[i1] == catalogIdValues[i1])
                             {
-                                weight++;
-                                weight2 += (int)(Math.Pow(2, i1));
+                                matchCount++;
+                                matchMask += (int)(Math.Pow(2, i1));
                             }
                         }
 
-                        if (weight0 < weight)
+                        if (bestMatchCount < matchCount)
                         {
-                            weight0 = weight;
-                            weight1 = weight2;
-                            deviceBuff = iden.DeviceTypes;
+                            bestMatchCount = matchCount;
+                            bestMatchMask = matchMask;
+                            bestDeviceType = iden.DeviceTypes;
                         }
-                        else if (weight0 == weight)
+                        else if (bestMatchCount == matchCount)
                         {
-                            if (weight2 > weight1)
+                            if (matchMask > bestMatchMask)
                             {
-                                weight1 = weight2;
-                                deviceBuff = iden.DeviceTypes;
+                                bestMatchMask = matchMask;
+                                bestDeviceType = iden.DeviceTypes;
                             }
                         }
                     }
                 }
 
-                if (null != deviceBuff)
+                if (null != bestDeviceType)
                 {
-                    scannedDevices.Add(deviceBuff);
+                    scannedDevices.Add(bestDeviceType);
                 }
                 else
                 {

@@ -257,7 +257,7 @@ namespace OEMFDTContainer.Controls
         /// </summary>
         /// <param name="sender">The object sending the event.</param>
         /// <param name="eventArgs">The event data.</param>
-        private void HandleResizeEventListViewResize(
+        private void HandleResizeEventDialogResize(
                                                         System.Object sender,
                                                         System.EventArgs eventArgs)
         {
@@ -344,9 +344,7 @@ namespace OEMFDTContainer.Controls
         /// </summary>
         public new DialogResult ShowDialog()
         {
-            string errorMsg = NetworkViewControl.LoadString("DTMSelectionDialog_InvalidOperation");
-
-            throw new InvalidOperationException(errorMsg);
+            throw new InvalidOperationException(NetworkViewControl.LoadString("DTMSelectionDialog_InvalidOperation"));
         }
 
         public DialogResult ShowDialog(IEnvironmentGui envGui, IWin32Window owner)
@@ -358,9 +356,7 @@ namespace OEMFDTContainer.Controls
             // Needed because the protocol-filtered constructors never size the columns themselves.
             SetColumnWidths();
 
-            DialogResult result = base.ShowDialog(owner);
-
-            return result;
+            return base.ShowDialog(owner);
         }
         #endregion // ShowDialog
 
@@ -487,17 +483,17 @@ namespace OEMFDTContainer.Controls
             int totalWidth = m_dtmListView.Width - SystemInformation.FrameBorderSize.Width;
 
             const double percentPart = 100.0;
-            double colPercent = totalWidth / percentPart;
+            double onePercentWidth = totalWidth / percentPart;
 
-            double deviceColPercent = colPercent * 31;
-            double vendorColPercent = colPercent * 23;
-            double versionColPercent = colPercent * 27;
-            double fdtVersionColPercent = colPercent * 19;
+            double deviceColWidth = onePercentWidth * 31;
+            double vendorColWidth = onePercentWidth * 23;
+            double versionColWidth = onePercentWidth * 27;
+            double fdtVersionColWidth = onePercentWidth * 19;
 
-            DeviceType.Width = (int)Math.Round(deviceColPercent);
-            Vendor.Width = (int)Math.Round(vendorColPercent);
-            Version.Width = (int)Math.Round(versionColPercent);
-            FdtVersion.Width = (int)Math.Round(fdtVersionColPercent);
+            DeviceType.Width = (int)Math.Round(deviceColWidth);
+            Vendor.Width = (int)Math.Round(vendorColWidth);
+            Version.Width = (int)Math.Round(versionColWidth);
+            FdtVersion.Width = (int)Math.Round(fdtVersionColWidth);
 
             Refresh();
         }
@@ -606,7 +602,7 @@ namespace OEMFDTContainer.Controls
             this.ShowInTaskbar = false;
             this.Load += new System.EventHandler(this.HandleLoad);
             this.HelpRequested += new System.Windows.Forms.HelpEventHandler(this.OnHelpRequested);
-            this.Resize += new System.EventHandler(this.HandleResizeEventListViewResize);
+            this.Resize += new System.EventHandler(this.HandleResizeEventDialogResize);
             this.ResumeLayout(false);
 
         }

@@ -156,8 +156,8 @@ namespace OEMFDTContainer.Controls
                 {
                     fdtXmlReader.DtdProcessing = DtdProcessing.Ignore;
                     XmlDocument xmlDoc = new XmlDocument();
-                    int fDLEVEL = 0;
-                    string fVAL = null;
+                    int variableDepth = 0;
+                    string replacementValue = null;
                     XmlWriterSettings updateFdtXmlSettings = new XmlWriterSettings();
                     updateFdtXmlSettings.Indent = false;
                     using (XmlWriter fdtXmlWriter = XmlWriter.Create(updateFdtXml, updateFdtXmlSettings))
@@ -179,32 +179,32 @@ namespace OEMFDTContainer.Controls
                                 continue;
                             }
 
-                            // fVAL holds the value for the variable being read and fDLEVEL holds
-                            // its depth, so the value stops applying once the reader gets back to
-                            // that depth.
+                            // replacementValue holds the value for the variable being read and
+                            // variableDepth holds its depth, so the value stops applying once the
+                            // reader gets back to that depth.
                             if (fdtXmlReader.IsStartElement(SetCooperateParamNodeName))
                             {
-                                fVAL = null;
+                                replacementValue = null;
                                 string attNameStr = fdtXmlReader.GetAttribute(SetCooperateParamAttrName);
                                 if (_cooperateParams.ContainsKey(attNameStr))
                                 {
-                                    fVAL = _cooperateParams[attNameStr];
-                                    fDLEVEL = fdtXmlReader.Depth;
+                                    replacementValue = _cooperateParams[attNameStr];
+                                    variableDepth = fdtXmlReader.Depth;
                                 }
                             }
                             else if (fdtXmlReader.IsStartElement(SetCooperateParamValueNodeName))
                             {
-                                if (fVAL != null)
+                                if (replacementValue != null)
                                 {
                                     // ReadNode consumes the whole fdt:Display element and leaves
                                     // the reader on the next node, which the next pass then
                                     // checks and copies like any other.
                                     XmlNode changeNode = xmlDoc.ReadNode(fdtXmlReader);
-                                    foreach (XmlAttribute fAtttribute in changeNode.Attributes)
+                                    foreach (XmlAttribute attribute in changeNode.Attributes)
                                     {
-                                        if (SetCooperateParamValueAttrName == fAtttribute.Name)
+                                        if (SetCooperateParamValueAttrName == attribute.Name)
                                         {
-                                            changeNode.Attributes[SetCooperateParamValueAttrName].Value = fVAL;
+                                            changeNode.Attributes[SetCooperateParamValueAttrName].Value = replacementValue;
                                             isUpdated = true;
                                             break;
                                         }
@@ -215,14 +215,14 @@ namespace OEMFDTContainer.Controls
                                     continue;
                                 }
                             }
-                            else if (fDLEVEL > 0
-                                && fdtXmlReader.Depth <= fDLEVEL)
+                            else if (variableDepth > 0
+                                && fdtXmlReader.Depth <= variableDepth)
                             {
                                 // Reaching the variable's own depth again, such as at its end tag,
                                 // ends the replacement; a depth of 0 means no replacement is
                                 // active.
-                                fVAL = null;
-                                fDLEVEL = 0;
+                                replacementValue = null;
+                                variableDepth = 0;
                             }
                             CopyXmlReaderNodeToXmlWriter(fdtXmlReader, fdtXmlWriter);
                         }

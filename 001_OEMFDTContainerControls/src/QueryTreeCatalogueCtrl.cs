@@ -108,8 +108,7 @@ namespace OEMFDTContainer.Controls
       /// <returns>An object containing information about the selected device.</returns>
       DeviceTypeInfoEntry IDTMCatalogueControl.GetCurrentlySelectedDevice()
       {
-         DeviceTypeInfoEntry info = GetSelectedDataInfo();
-         return info;
+         return GetSelectedDataInfo();
       }
 
       /// <summary>
@@ -122,7 +121,7 @@ namespace OEMFDTContainer.Controls
          m_resourceManager = new ResourceManager("OEMFDTContainer.Controls.Resources.frmCatalog", Assembly.GetExecutingAssembly());
          m_cultureInfo = null;
 
-         InitiazlieQueryTree();
+         InitializeQueryTree();
          InitializeQueryResultListHeader();
          SetColumnWidths();
       }
@@ -150,7 +149,7 @@ namespace OEMFDTContainer.Controls
          m_resourceManager = resourceManager;
          m_cultureInfo = cultureInfo;
 
-         InitiazlieQueryTree();
+         InitializeQueryTree();
          InitializeQueryResultListHeader();
          SetColumnWidths();
       }
@@ -211,17 +210,17 @@ namespace OEMFDTContainer.Controls
          m_queryTree.BeginUpdate();
          try
          {
-            TreeNodeCollection huh = m_queryTree.Nodes;
+            TreeNodeCollection rootNodes = m_queryTree.Nodes;
             // The device type root keeps its fixed children and only gets their tags set, while
             // the other roots have their children rebuilt.
-            SetDeviceTypeDataInTree(huh[0]);
+            SetDeviceTypeDataInTree(rootNodes[0]);
 
-            for (int i = 1; i < huh.Count; ++i)
+            for (int i = 1; i < rootNodes.Count; ++i)
             {
-               SetNodeDataInTree(huh[i]);
+               SetNodeDataInTree(rootNodes[i]);
             }
 
-            // Node 0 is already selected by InitiazlieQueryTree, and TreeView raises no
+            // Node 0 is already selected by InitializeQueryTree, and TreeView raises no
             // AfterSelect when the same node is selected again, so the handler is called directly
             // to fill the list.
             m_queryTree.SelectedNode = m_queryTree.Nodes[0];
@@ -416,7 +415,7 @@ namespace OEMFDTContainer.Controls
          ResumeLayout(false);
       }
 
-      private void InitiazlieQueryTree()
+      private void InitializeQueryTree()
       {
          if (m_queryTree.Nodes.Count > 0)
          {
@@ -447,12 +446,12 @@ namespace OEMFDTContainer.Controls
       /// </summary>
       private void InitializeQueryResultListHeader()
       {
-         ListView.ColumnHeaderCollection huh = m_queryResultList.Columns;
-         huh[0].Text = GetResString("DTMCatalogCtrl001");
-         huh[1].Text = GetResString("DTMCatalogCtrl002");
-         huh[2].Text = GetResString("DTMCatalogCtrl003");
-         huh[3].Text = GetResString("DTMCatalogCtrl008");
-         huh[4].Text = GetResString("DTMCatalogCtrl009");
+         ListView.ColumnHeaderCollection columns = m_queryResultList.Columns;
+         columns[0].Text = GetResString("DTMCatalogCtrl001");
+         columns[1].Text = GetResString("DTMCatalogCtrl002");
+         columns[2].Text = GetResString("DTMCatalogCtrl003");
+         columns[3].Text = GetResString("DTMCatalogCtrl008");
+         columns[4].Text = GetResString("DTMCatalogCtrl009");
       }
 
       private void InitializeDefaultImageList()
@@ -601,8 +600,7 @@ namespace OEMFDTContainer.Controls
       {
          // A missing resource yields a visible marker such as "##<base name>:frmCatalog001" rather
          // than null. An Initialise overload must have set m_resourceManager first.
-         string res = m_resourceManager.GetString(stringId, m_cultureInfo) ?? ("##" + m_resourceManager.BaseName + ":" + stringId);
-         return res;
+         return m_resourceManager.GetString(stringId, m_cultureInfo) ?? ("##" + m_resourceManager.BaseName + ":" + stringId);
       }
 
       private DeviceTypeInfoEntry GetSelectedDataInfo()
@@ -623,9 +621,7 @@ namespace OEMFDTContainer.Controls
             case 1:
                ListViewItem item = items[0];
                // The Tag is set to the DeviceTypeInfoEntry in SetDeviceTypeInList.
-               var info = (DeviceTypeInfoEntry)item.Tag;
-
-               return info;
+               return (DeviceTypeInfoEntry)item.Tag;
          }
       }
 
@@ -833,7 +829,6 @@ namespace OEMFDTContainer.Controls
          }
          catch (Exception ex)
          {
-            string message = ex.Message;
             UtilityManager.LogEntryPointError(ex, ParentForm);
          }
          finally
