@@ -45,43 +45,43 @@ namespace OEMFDTContainer.Controls {
       // between the read and CompareExchange. The other event accessors below follow the same
       // pattern.
       add {
-        TagNameUpdated tagNameUpdatedEventHandler;
-        TagNameUpdated tagNameUpdatedEventHandler1 = tagNameUpdatedEvent;
+        TagNameUpdated expected;
+        TagNameUpdated current = tagNameUpdatedEvent;
         do {
-          tagNameUpdatedEventHandler = tagNameUpdatedEventHandler1;
-          TagNameUpdated tagNameUpdated = (TagNameUpdated)Delegate.Combine(tagNameUpdatedEventHandler, value);
-          tagNameUpdatedEventHandler1 = Interlocked.CompareExchange<TagNameUpdated>(ref tagNameUpdatedEvent, tagNameUpdated, tagNameUpdatedEventHandler);
-        } while (tagNameUpdatedEventHandler1 != tagNameUpdatedEventHandler);
+          expected = current;
+          TagNameUpdated updated = (TagNameUpdated)Delegate.Combine(expected, value);
+          current = Interlocked.CompareExchange<TagNameUpdated>(ref tagNameUpdatedEvent, updated, expected);
+        } while (current != expected);
       }
       remove {
-        TagNameUpdated tagNameUpdatedEventHandler;
-        TagNameUpdated tagNameUpdatedEventHandler1 = tagNameUpdatedEvent;
+        TagNameUpdated expected;
+        TagNameUpdated current = tagNameUpdatedEvent;
         do {
-          tagNameUpdatedEventHandler = tagNameUpdatedEventHandler1;
-          TagNameUpdated tagNameUpdated = (TagNameUpdated)Delegate.Remove(tagNameUpdatedEventHandler, value);
-          tagNameUpdatedEventHandler1 = Interlocked.CompareExchange<TagNameUpdated>(ref tagNameUpdatedEvent, tagNameUpdated, tagNameUpdatedEventHandler);
-        } while (tagNameUpdatedEventHandler1 != tagNameUpdatedEventHandler);
+          expected = current;
+          TagNameUpdated updated = (TagNameUpdated)Delegate.Remove(expected, value);
+          current = Interlocked.CompareExchange<TagNameUpdated>(ref tagNameUpdatedEvent, updated, expected);
+        } while (current != expected);
       }
     }
 
     public event BeforeExecuteDefaultFunction beforeExecuteFunction {
       add {
-        BeforeExecuteDefaultFunction beforeExecuteDefaultFunction;
-        BeforeExecuteDefaultFunction beforeExecuteDefaultFunction1 = beforeExecuteDefaultFunctionHandler;
+        BeforeExecuteDefaultFunction expected;
+        BeforeExecuteDefaultFunction current = beforeExecuteDefaultFunctionHandler;
         do {
-          beforeExecuteDefaultFunction = beforeExecuteDefaultFunction1;
-          BeforeExecuteDefaultFunction beforeExecuteDefaultFunction2 = (BeforeExecuteDefaultFunction)Delegate.Combine(beforeExecuteDefaultFunction, value);
-          beforeExecuteDefaultFunction1 = Interlocked.CompareExchange<BeforeExecuteDefaultFunction>(ref beforeExecuteDefaultFunctionHandler, beforeExecuteDefaultFunction2, beforeExecuteDefaultFunction);
-        } while (beforeExecuteDefaultFunction1 != beforeExecuteDefaultFunction);
+          expected = current;
+          BeforeExecuteDefaultFunction updated = (BeforeExecuteDefaultFunction)Delegate.Combine(expected, value);
+          current = Interlocked.CompareExchange<BeforeExecuteDefaultFunction>(ref beforeExecuteDefaultFunctionHandler, updated, expected);
+        } while (current != expected);
       }
       remove {
-        BeforeExecuteDefaultFunction beforeExecuteDefaultFunction;
-        BeforeExecuteDefaultFunction beforeExecuteDefaultFunction1 = beforeExecuteDefaultFunctionHandler;
+        BeforeExecuteDefaultFunction expected;
+        BeforeExecuteDefaultFunction current = beforeExecuteDefaultFunctionHandler;
         do {
-          beforeExecuteDefaultFunction = beforeExecuteDefaultFunction1;
-          BeforeExecuteDefaultFunction beforeExecuteDefaultFunction2 = (BeforeExecuteDefaultFunction)Delegate.Remove(beforeExecuteDefaultFunction, value);
-          beforeExecuteDefaultFunction1 = Interlocked.CompareExchange<BeforeExecuteDefaultFunction>(ref beforeExecuteDefaultFunctionHandler, beforeExecuteDefaultFunction2, beforeExecuteDefaultFunction);
-        } while (beforeExecuteDefaultFunction1 != beforeExecuteDefaultFunction);
+          expected = current;
+          BeforeExecuteDefaultFunction updated = (BeforeExecuteDefaultFunction)Delegate.Remove(expected, value);
+          current = Interlocked.CompareExchange<BeforeExecuteDefaultFunction>(ref beforeExecuteDefaultFunctionHandler, updated, expected);
+        } while (current != expected);
       }
     }
 
@@ -93,22 +93,22 @@ namespace OEMFDTContainer.Controls {
 
     public event ForcedTerminationForDtm ForcedTerminationForDtmEvent {
       add {
-        ForcedTerminationForDtm forcedTerminationForDtmEventHandler;
-        ForcedTerminationForDtm forcedTerminationForDtmEventHandler1 = forcedTerminationForDtmEvent;
+        ForcedTerminationForDtm expected;
+        ForcedTerminationForDtm current = forcedTerminationForDtmEvent;
         do {
-          forcedTerminationForDtmEventHandler = forcedTerminationForDtmEventHandler1;
-          ForcedTerminationForDtm forcedTerminationForDtm = (ForcedTerminationForDtm)Delegate.Combine(forcedTerminationForDtmEventHandler, value);
-          forcedTerminationForDtmEventHandler1 = Interlocked.CompareExchange<ForcedTerminationForDtm>(ref forcedTerminationForDtmEvent, forcedTerminationForDtm, forcedTerminationForDtmEventHandler);
-        } while (forcedTerminationForDtmEventHandler1 != forcedTerminationForDtmEventHandler);
+          expected = current;
+          ForcedTerminationForDtm updated = (ForcedTerminationForDtm)Delegate.Combine(expected, value);
+          current = Interlocked.CompareExchange<ForcedTerminationForDtm>(ref forcedTerminationForDtmEvent, updated, expected);
+        } while (current != expected);
       }
       remove {
-        ForcedTerminationForDtm forcedTerminationForDtmEventHandler;
-        ForcedTerminationForDtm forcedTerminationForDtmEventHandler1 = forcedTerminationForDtmEvent;
+        ForcedTerminationForDtm expected;
+        ForcedTerminationForDtm current = forcedTerminationForDtmEvent;
         do {
-          forcedTerminationForDtmEventHandler = forcedTerminationForDtmEventHandler1;
-          ForcedTerminationForDtm forcedTerminationForDtm = (ForcedTerminationForDtm)Delegate.Remove(forcedTerminationForDtmEventHandler, value);
-          forcedTerminationForDtmEventHandler1 = Interlocked.CompareExchange<ForcedTerminationForDtm>(ref forcedTerminationForDtmEvent, forcedTerminationForDtm, forcedTerminationForDtmEventHandler);
-        } while (forcedTerminationForDtmEventHandler1 != forcedTerminationForDtmEventHandler);
+          expected = current;
+          ForcedTerminationForDtm updated = (ForcedTerminationForDtm)Delegate.Remove(expected, value);
+          current = Interlocked.CompareExchange<ForcedTerminationForDtm>(ref forcedTerminationForDtmEvent, updated, expected);
+        } while (current != expected);
       }
     }
 
@@ -245,10 +245,7 @@ namespace OEMFDTContainer.Controls {
       public override object Clone() {
         // Children are not copied, and the copy starts with ParameterChanged false. The DTM item
         // and topology node are shared with the original.
-        var node = new NetworkViewTreeNode(_dtmItem, _topologyNode) { Text = Text, ImageIndex = ImageIndex, SelectedImageIndex = SelectedImageIndex };
-
-        var result = node;
-        return result;
+        return new NetworkViewTreeNode(_dtmItem, _topologyNode) { Text = Text, ImageIndex = ImageIndex, SelectedImageIndex = SelectedImageIndex };
       }
 
       #endregion
@@ -456,7 +453,7 @@ namespace OEMFDTContainer.Controls {
       m_environmentNodeContextMenu = new ContextMenu();
       envMenuAddDtm = new MenuItem();
       m_eventLog = new EventLog();
-      m_lableEditTimer = new System.Windows.Forms.Timer(components);
+      m_labelEditTimer = new System.Windows.Forms.Timer(components);
       m_labelEditCompleteTimer = new System.Windows.Forms.Timer(components);
       m_reducedNodeMenu = new ContextMenu();
       m_reducedMenuProperties = new MenuItem();
@@ -687,10 +684,10 @@ namespace OEMFDTContainer.Controls {
       m_eventLog.Source = "NetworkViewControl";
       m_eventLog.SynchronizingObject = this;
       // 
-      // m_lableEditTimer
+      // m_labelEditTimer
       // 
-      m_lableEditTimer.Interval = 1;
-      m_lableEditTimer.Tick += m_lableEditTimer_Tick;
+      m_labelEditTimer.Interval = 1;
+      m_labelEditTimer.Tick += m_labelEditTimer_Tick;
       // 
       // m_labelEditCompleteTimer
       // 
@@ -923,13 +920,7 @@ namespace OEMFDTContainer.Controls {
 
     string INetworkViewControl.SelectedNodePath {
       get {
-        string result;
-
-        var node = m_networkView.SelectedNode;
-
-        result = FormatNodePath(node);
-
-        return result;
+        return FormatNodePath(m_networkView.SelectedNode);
       }
     }
 
@@ -1182,13 +1173,9 @@ namespace OEMFDTContainer.Controls {
 
     public static ResultMessageEnum DisplayMessage(IEnvironmentGui envGui, MessageButtonsEnum buttons,
                                                    MessageTypeEnum icon, string strId) {
-      ResultMessageEnum result;
-
       var message = LoadString(strId);
 
-      result = DisplayRawMessage(envGui, buttons, icon, message);
-
-      return result;
+      return DisplayRawMessage(envGui, buttons, icon, message);
     }
 
     /// <summary>
@@ -1235,8 +1222,7 @@ namespace OEMFDTContainer.Controls {
     }
 
     public static string LoadString(string resId) {
-      var result = UtilityManager.LoadString(resId);
-      return result;
+      return UtilityManager.LoadString(resId);
     }
 
     #endregion
@@ -1401,13 +1387,9 @@ namespace OEMFDTContainer.Controls {
 
     private bool AddDTMToProjectAndTopology(bool validateAdd, DTMCatalogData.DeviceTypeInfoEntry info, string channelId,
                                             TreeNode parentNode) {
-      var result = false;
-
       var dtmDeviceTypeInfo = TypeInfoProvider.Create(info);
 
-      result = AddDTMToProjectAndTopology(validateAdd, dtmDeviceTypeInfo, channelId, parentNode);
-
-      return result;
+      return AddDTMToProjectAndTopology(validateAdd, dtmDeviceTypeInfo, channelId, parentNode);
     }
 
     /// <summary>
@@ -1493,14 +1475,14 @@ namespace OEMFDTContainer.Controls {
 
       while (list.Contains(tag.ToUpper())) {
         checkingCount++;
-        tag = GenerateNameWithNumer(originTag, checkingCount + 1, tagMaxLength);
+        tag = GenerateNameWithNumber(originTag, checkingCount + 1, tagMaxLength);
       }
 
       return tag;
     }
 
 
-    private string GenerateNameWithNumer(string baseName, int number, int maxLength) {
+    private string GenerateNameWithNumber(string baseName, int number, int maxLength) {
       var checkTagLength = 1;
 
       while (number >= (int)Math.Pow(10, checkTagLength)) {
@@ -1802,12 +1784,12 @@ namespace OEMFDTContainer.Controls {
 
       // If the return value is false, it means there was no error message when the mouse was right-clicked.
       if (!result) {
-        int yOffset;
+        int offset;
         var bounds = node.Bounds;
 
-        yOffset = bounds.Height / 3 * 2;
+        offset = bounds.Height / 3 * 2;
         m_networkView.ContextMenu.
-          Show(this, new Point(node.Bounds.Left + yOffset, node.Bounds.Top + yOffset));
+          Show(this, new Point(node.Bounds.Left + offset, node.Bounds.Top + offset));
       }
     }
 
@@ -2024,9 +2006,7 @@ namespace OEMFDTContainer.Controls {
 
       var pathComponents = tempNodePath.Split('\n');
 
-      var result = FindNodeByIndex(pathComponents);
-
-      return result;
+      return FindNodeByIndex(pathComponents);
     }
 
     /// <summary>
@@ -2267,8 +2247,8 @@ namespace OEMFDTContainer.Controls {
         if (networkNode != null && networkNode.DtmId == nodeId) {
           // The DTM itself leaves the project only when CheckRemoveFromDTMList finds its topology
           // node linked nowhere. Otherwise only this tree node is removed.
-          var isCommunicationAddress = CheckRemoveFromDTMList(networkNode);
-          if (isCommunicationAddress) {
+          var removeFromDtmList = CheckRemoveFromDTMList(networkNode);
+          if (removeFromDtmList) {
             var dtmList = this._frameProject.DTMs;
             try {
               // A non-forced removal is tried first. On DTMStartException the error is logged and
@@ -2556,10 +2536,10 @@ namespace OEMFDTContainer.Controls {
 
 
       // Disable all item if action is exent.
-      var actionIsRuning = dtmProxy.DTMState == DTMStateEnum.ActionEventActive;
+      var actionIsRunning = dtmProxy.DTMState == DTMStateEnum.ActionEventActive;
       // While an action is active, every item of nodeMenu is disabled except cancel, and the
       // remaining steps are skipped.
-      if (actionIsRuning) {
+      if (actionIsRunning) {
         this.EnableAllMenuItems(false, nodeMenu);
         this.m_nodemenuItem_UpDownCancel.Enabled = true;
 
@@ -2717,23 +2697,19 @@ namespace OEMFDTContainer.Controls {
     /// Depth-first search that returns the first node showing dtmId, or null.
     /// </summary>
     private static NetworkViewTreeNode FindTreeNode(string dtmId, TreeNodeCollection nodes) {
-      NetworkViewTreeNode result;
-
       foreach (TreeNode node in nodes) {
         var networkNode = node as NetworkViewTreeNode;
         if (networkNode != null) {
           var id = networkNode.DtmId;
           if (id == dtmId) {
-            result = networkNode;
-            return result;
+            return networkNode;
           }
         }
         var children = node.Nodes;
 
         var resultInChild = FindTreeNode(dtmId, children);
         if (resultInChild != null) {
-          result = resultInChild;
-          return result;
+          return resultInChild;
         }
       }
 
@@ -2906,17 +2882,17 @@ namespace OEMFDTContainer.Controls {
       var reselect = node.IsSelected;
 
       // Update the display with the parameter changed information
-      var orginalName = node.Text;
+      var originalName = node.Text;
       if (node.ParameterChanged) {
         // Relies on a changed node's text ending in '*'. The marker is stripped so both labels are
         // compared unmarked.
-        orginalName = orginalName.Remove(orginalName.Length - 1, 1);
+        originalName = originalName.Remove(originalName.Length - 1, 1);
       }
       node.ParameterChanged = parameterChanged;
       FormatNodeLabel(node, node.Parent);
       var labelName = node.Text;
       SetParameterChangedAfterFormat(node);
-      var compareResult = string.Compare(orginalName, labelName, false);
+      var compareResult = string.Compare(originalName, labelName, false);
       if (compareResult != 0) {
         ReorderNode(node);
       }
@@ -3117,8 +3093,8 @@ namespace OEMFDTContainer.Controls {
 
     private void UpdateOnlineOfflineMenuItemsStatus(IDTMProxy dtmProxy) {
       // If offline then show the Online option
-      var online = dtmProxy.DTMState < DTMStateEnum.Online;
-      m_nodeMenuOnline.Enabled = online;
+      var offline = dtmProxy.DTMState < DTMStateEnum.Online;
+      m_nodeMenuOnline.Enabled = offline;
       m_nodeMenuOffline.Enabled = !m_nodeMenuOnline.Enabled;
     }
 
@@ -3265,9 +3241,9 @@ namespace OEMFDTContainer.Controls {
     /// One-shot: the timer is disabled before anything else so the 1 ms interval never starts a
     /// second edit. Dragging stays off until labelEditCompleteTimer_Tick turns it back on.
     /// </summary>
-    private void m_lableEditTimer_Tick(object sender, EventArgs eventArgs) {
+    private void m_labelEditTimer_Tick(object sender, EventArgs eventArgs) {
       try {
-        m_lableEditTimer.Enabled = false;
+        m_labelEditTimer.Enabled = false;
         if (_labelEditNode != null) {
           _draggable = false;
           _labelEditNode.BeginEdit();
@@ -3551,7 +3527,6 @@ namespace OEMFDTContainer.Controls {
       try {
         using (var dtmCatalog = this._container.GetDTMCatalog(DataAccessModeEnum.ReadWrite, null)) {
           string channelID;
-          IDTMProxy selectedDTA;
           var networkNode = m_networkView.SelectedNode as NetworkViewTreeNode;
 
           if (networkNode != null) {
@@ -3561,12 +3536,11 @@ namespace OEMFDTContainer.Controls {
             var result = dtmSelDlg.ShowDialog(this._envGui, this.Parent);
             if (result == DialogResult.OK) {
 
-              // selectedDTA and senderDTA are the same proxy, disposed as soon as the channel is
-              // known.
-              using (var senderDTA = selectedDTA = networkNode.DtmProxy) {
+              // The parent's proxy is disposed as soon as the channel is known.
+              using (var parentDtmProxy = networkNode.DtmProxy) {
                 BusCategory[] requiredProtocols = TypeInfoProvider.Create(dtmSelDlg.SelectedDevice).RequiredProtocols;
 
-                GetCommChannelId(dtmCatalog, selectedDTA, requiredProtocols, out channelID);
+                GetCommChannelId(dtmCatalog, parentDtmProxy, requiredProtocols, out channelID);
               }
 
               // An empty id covers both a cancelled dialog and a DTM without channels.
@@ -4081,7 +4055,7 @@ namespace OEMFDTContainer.Controls {
 
         // The timer fires only after this event has returned through the message loop, so the
         // follow-up BeginEdit does not run inside the tree's own label-edit handling.
-        m_lableEditTimer.Enabled = true;
+        m_labelEditTimer.Enabled = true;
       }
       else {
         // This happens when we have stored the been text and are in the previous
@@ -4134,8 +4108,8 @@ namespace OEMFDTContainer.Controls {
               dtmSelDlg = new DTMSelectionDialog(dtmCatalog, this._topology);
             }
             else if (selectedNode.Parent != this._rootNode) {
-              var senderItem = (NetworkViewTreeNode)(selectedNode.Parent);
-              dtmSelDlg = new DTMSelectionDialog(dtmCatalog, senderItem.DtmItem);
+              var parentNetworkNode = (NetworkViewTreeNode)(selectedNode.Parent);
+              dtmSelDlg = new DTMSelectionDialog(dtmCatalog, parentNetworkNode.DtmItem);
             }
             else {
               dtmSelDlg = new DTMSelectionDialog(dtmCatalog);
@@ -4318,11 +4292,10 @@ namespace OEMFDTContainer.Controls {
 
       var title = LoadString("NetworkViewControl_ScanMessageTitle");
       var msg = LoadString(msgId);
-      var resMsg = this._envGui.ShowDialog(string.Empty, msg, title,
+      return this._envGui.ShowDialog(string.Empty, msg, title,
                             MessageButtonsEnum.OK,
                             MessageTypeEnum.Information,
                             DefaultMessageButtonsEnum.Button3, null, null);
-      return resMsg;
     }
     #endregion
 
@@ -4362,7 +4335,7 @@ namespace OEMFDTContainer.Controls {
     private ContextMenu m_environmentNodeContextMenu;
     private MenuItem envMenuAddDtm;
     private EventLog m_eventLog;
-    private System.Windows.Forms.Timer m_lableEditTimer;
+    private System.Windows.Forms.Timer m_labelEditTimer;
     private System.Windows.Forms.Timer m_labelEditCompleteTimer;
     private ContextMenu m_reducedNodeMenu;
     private MenuItem m_reducedMenuProperties;
