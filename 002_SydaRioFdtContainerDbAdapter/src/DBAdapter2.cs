@@ -6,7 +6,6 @@ using OEMFDTContainer.Runtime.Callbacks;
 using OEMFDTContainer.Runtime.Callbacks.Exceptions;
 using SydaRio.FdtContainer.DbAdapter.Exceptions;
 using System.IO;
-using RuntimeResources = OEMFDTContainer.Runtime.DataAccessModeEnum;
 using System.ComponentModel;
 using System.Globalization;
 using System.Collections.ObjectModel;
@@ -36,7 +35,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         /// CloseDbConnection until Close is called.
         /// </summary>
         private readonly ProjectManager _projects;
-        private IDTMCatalogRecord2 _dtmCatalogRecord2;
+        private IDTMCatalogRecord2 _dtmCatalogRecord;
         /// <summary>
         /// Null whenever no database file is open; Save, FlushProject and GetProjectRecord test
         /// this field to decide whether a file is open.
@@ -161,7 +160,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 throw new ArgumentException(DbAdapterResource.ArgumentExceptionProjectFileNameShouldNotBeEmpty, "databaseFile");
             }
             // Read/write access is refused outright; only the other access modes reach OpenDbFile.
-            if (dataAccessMode == RuntimeResources.ReadWrite)
+            if (dataAccessMode == DataAccessModeEnum.ReadWrite)
                 throw new ArgumentException(DbAdapterResource.ArgumentExceptionReadWriteModeNotSupported, "dataAccessMode");
             // Existence is checked before the file is opened, so a missing file surfaces as
             // ProjectFileNotFoundException.
@@ -308,7 +307,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         IDTMCatalogRecord2 IDBAdapter2.GetDtmCatalogRecord()
         {
             // Created on the first call and cached; later calls return the same instance.
-            return _dtmCatalogRecord2 ?? (_dtmCatalogRecord2 = new DTMCatalogRecord(_dtmCatalogLocation));
+            return _dtmCatalogRecord ?? (_dtmCatalogRecord = new DTMCatalogRecord(_dtmCatalogLocation));
         }
 
         /// <summary>
@@ -341,8 +340,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             {
                 throw new ProjectAlreadyExistException(DbAdapterResource.ProjectAlreadyExistExceptionProjectWithGivenNameAlreadyExist);
             }
-            ProjectRecord2 record = _projects.CreateProject(projectName, userInformation);
-            return record;
+            return _projects.CreateProject(projectName, userInformation);
         }
 
         /// <summary>

@@ -195,8 +195,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
                         return null;
 
                     using (var fs = new FileStream(filename, FileMode.Open, FileAccess.Read)) {
-                        var icon = new Icon(fs);
-                        return icon;
+                        return new Icon(fs);
                     }
                 } catch (IOException) {
                     return null; //File does not exist
@@ -247,9 +246,9 @@ namespace SydaRio.FdtContainer.DbAdapter {
                     // Every icon in _icons has a map entry, because Add always inserts into both
                     // together.
                     var fileName = _iconMap[id];
-                    var filename = Path.Combine(_baseFolder, fileName + ".ico");
+                    var iconFilePath = Path.Combine(_baseFolder, fileName + ".ico");
 
-                    using (var fs = new FileStream(filename, FileMode.Create, FileAccess.Write)) {
+                    using (var fs = new FileStream(iconFilePath, FileMode.Create, FileAccess.Write)) {
                         icon.Icon.Save(fs);
                     }
                 }
@@ -267,8 +266,8 @@ namespace SydaRio.FdtContainer.DbAdapter {
                 LoadIconMap();
                 // Map keys are icon IDs and values are file names, so the arguments are passed in
                 // swapped order.
-                foreach (var icon in _iconMap) {
-                    LoadIcon(icon.Value, icon.Key);
+                foreach (var entry in _iconMap) {
+                    LoadIcon(entry.Value, entry.Key);
                 }
             }
 

@@ -17,14 +17,13 @@ namespace SydaRio.FdtContainer.DbAdapter
         private readonly IDTMInstanceData _dtmInstanceData;
         /// <summary>
         /// Separate locks let engineering data and custom attributes be written at the same time;
-        /// each has its own dirty flag (_isDirty for the engineering data), so loading one never
-        /// clears a change of the other.
+        /// each has its own dirty flag, so loading one never clears a change of the other.
         /// </summary>
         private readonly object _engineeringDataLock;
         private readonly object _customAttributesLock;
         private string _customAttributes;
         private byte[] _engineeringData;
-        private bool _isDirty;
+        private bool _isEngineeringDataDirty;
         private bool _isCustomAttributesDirty;
         #endregion
 
@@ -45,7 +44,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             _customAttributes = string.Empty;
             // A new record starts dirty so that its first save writes it even if it was never
             // changed.
-            _isDirty = true;
+            _isEngineeringDataDirty = true;
             _isCustomAttributesDirty = true;
         }
 
@@ -85,7 +84,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_engineeringDataLock)
             {
                 _engineeringData = engineeringData;
-                _isDirty = true;
+                _isEngineeringDataDirty = true;
             }
             // The change event is raised outside the lock, so handlers run without holding it.
             RaiseDataChangedEvent();
@@ -134,23 +133,23 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         internal bool IsDirty()
         {
-            return _isDirty || _isCustomAttributesDirty;
+            return _isEngineeringDataDirty || _isCustomAttributesDirty;
         }
 
         /// <summary>
         /// Loading from the database clears the dirty flag, because the value matches what is
         /// stored.
         /// </summary>
-        internal void SetEnigneeringDataOnLoad(byte[] data)
+        internal void SetEngineeringDataOnLoad(byte[] data)
         {
             lock (_engineeringDataLock)
             {
                 _engineeringData = data;
-                _isDirty = false;
+                _isEngineeringDataDirty = false;
             }
         }
 
-        internal byte[] GetEnigneeringDataForSave()
+        internal byte[] GetEngineeringDataForSave()
         {
             return _engineeringData;
         }

@@ -12,10 +12,10 @@ namespace SydaRio.FdtContainer.DbAdapter
 {
     internal sealed class DbAdapterVersionIndepenentDeserializationBinder : SerializationBinder
     {
-        private static readonly Assembly CurrentAssemby = Assembly.GetExecutingAssembly();
-        private static readonly string CurrentAssembyName = CurrentAssemby.GetName().Name;
-        private static readonly Assembly RuntimeAssemby = typeof(RuntimeFactory).Assembly;
-        private static readonly string RuntimeAssembyName = RuntimeAssemby.GetName().Name;
+        private static readonly Assembly CurrentAssembly = Assembly.GetExecutingAssembly();
+        private static readonly string CurrentAssemblyName = CurrentAssembly.GetName().Name;
+        private static readonly Assembly RuntimeAssembly = typeof(RuntimeFactory).Assembly;
+        private static readonly string RuntimeAssemblyName = RuntimeAssembly.GetName().Name;
 
         private static readonly Type BitmapListType = typeof(List<DtmBitmapItem>);
         private static readonly string BitmapListName = GetBitmapListName();
@@ -44,8 +44,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 if (String.Compare(knownType.Assembly.GetName().Name, new AssemblyName(assemblyName).Name, StringComparison.InvariantCulture) == 0 &&
                     String.Compare(knownTypeName, typeName, StringComparison.InvariantCulture) == 0)
                 {
-                    Type type = BindToTypeUnsafe(assemblyName, typeName);
-                    return type;
+                    return BindToTypeUnsafe(assemblyName, typeName);
                 }
             }
 
@@ -75,14 +74,14 @@ namespace SydaRio.FdtContainer.DbAdapter
                 throw new ArgumentNullException("typeName");
             }
 
-            if (assemblyName.StartsWith(CurrentAssembyName, StringComparison.OrdinalIgnoreCase))
+            if (assemblyName.StartsWith(CurrentAssemblyName, StringComparison.OrdinalIgnoreCase))
             {
-                return CurrentAssemby.GetType(typeName);
+                return CurrentAssembly.GetType(typeName);
             }
 
-            if (assemblyName.StartsWith(RuntimeAssembyName, StringComparison.OrdinalIgnoreCase))
+            if (assemblyName.StartsWith(RuntimeAssemblyName, StringComparison.OrdinalIgnoreCase))
             {
-                return RuntimeAssemby.GetType(typeName);
+                return RuntimeAssembly.GetType(typeName);
             }
 
             if (typeName.StartsWith(BitmapListName, StringComparison.OrdinalIgnoreCase))
@@ -90,8 +89,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 return BitmapListType;
             }
 
-            Type type = Type.GetType(String.Format(CultureInfo.InvariantCulture, "{0}, {1}", typeName, assemblyName));
-            return type;
+            return Type.GetType(String.Format(CultureInfo.InvariantCulture, "{0}, {1}", typeName, assemblyName));
         }
     }
 }

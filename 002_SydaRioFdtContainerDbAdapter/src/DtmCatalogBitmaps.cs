@@ -167,8 +167,7 @@ namespace SydaRio.FdtContainer.DbAdapter
 
         private string GetFilePath(string fileName)
         {
-            var filePath = Path.Combine(_bitmapFolder, fileName);
-            return filePath;
+            return Path.Combine(_bitmapFolder, fileName);
         }
     }
 }

@@ -8,8 +8,7 @@ namespace SydaRio.FdtContainer.DbAdapter
     {
         protected override Type BindToTypeUnsafe(string assemblyName, string typeName)
         {
-            Type type = Type.GetType(String.Format(CultureInfo.InvariantCulture, "{0}, {1}", typeName, assemblyName));
-            return type;
+            return Type.GetType(String.Format(CultureInfo.InvariantCulture, "{0}, {1}", typeName, assemblyName));
         }
     }
 }

@@ -99,8 +99,7 @@ namespace SydaRio.FdtContainer.DbAdapter
                 throw new System.InvalidOperationException("Cannot perform Create on an exist project.");
             }
 
-            var record = CreateNewRecord(userInformation, DataAccessModeEnum.ReadWrite);
-            return record;
+            return CreateNewRecord(userInformation, DataAccessModeEnum.ReadWrite);
         }
 
         /// <summary>
@@ -419,9 +418,9 @@ namespace SydaRio.FdtContainer.DbAdapter
         {
             lock (_recordsLock)
             {
-                // AccessMode > 0 is used to select writable records; several such records count as
-                // an impossible state.
-                var records = _records.Where(r => r.AccessMode > 0).ToList();
+                // AccessMode > ReadOnly is used to select writable records; several such records
+                // count as an impossible state.
+                var records = _records.Where(r => r.AccessMode > DataAccessModeEnum.ReadOnly).ToList();
                 switch (records.Count)
                 {
                     case 0:

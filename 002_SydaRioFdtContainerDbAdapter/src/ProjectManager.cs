@@ -146,8 +146,7 @@ namespace SydaRio.FdtContainer.DbAdapter
 
             lock (_projectsLock)
             {
-                var result = _projects.ContainsKey(name);
-                return result;
+                return _projects.ContainsKey(name);
             }
         }
         public bool ProjectOpened(string name)
@@ -155,8 +154,7 @@ namespace SydaRio.FdtContainer.DbAdapter
 
             lock (_projectsLock)
             {
-                var result = _projects.ContainsKey(name) && _projects[name].Opened;
-                return result;
+                return _projects.ContainsKey(name) && _projects[name].Opened;
             }
         }
         public ProjectRecord2 CreateProject(string name, UserInformation userInformation)

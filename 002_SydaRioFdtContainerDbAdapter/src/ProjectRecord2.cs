@@ -11,7 +11,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         private readonly object _customAttributesLock;
         private byte[] _projectData;
         private string _customAttributes;
-        private bool _isDirty;
+        private bool _isEngineeringDataDirty;
         private bool _isCustomAttributesDirty;
 
         public ProjectRecord2(ProjectIdentity projectIdentity, UserInformation userInformation, 
@@ -29,7 +29,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             _projectDataLock = new object();
             _customAttributesLock = new object();
 
-            _isDirty = true;
+            _isEngineeringDataDirty = true;
             _isCustomAttributesDirty = true;
         }
 
@@ -87,7 +87,7 @@ namespace SydaRio.FdtContainer.DbAdapter
             lock (_projectDataLock)
             {
                 _projectData = projectData;
-                _isDirty = true;
+                _isEngineeringDataDirty = true;
             }
 
 			RaiseDataChangedEvent();
@@ -130,7 +130,7 @@ namespace SydaRio.FdtContainer.DbAdapter
         /// <returns>true, if it was changed</returns>
         public bool IsDirty()
         {
-            return _isDirty || _isCustomAttributesDirty;
+            return _isEngineeringDataDirty || _isCustomAttributesDirty;
         }
 
         /// <summary>
@@ -151,12 +151,12 @@ namespace SydaRio.FdtContainer.DbAdapter
         /// </summary>
         /// <param name="data">Data to set</param>
         /// <remarks>This operation resets the dirty status</remarks>
-        public void InternalSetEnigneeringData(byte[] data)
+        public void InternalSetEngineeringData(byte[] data)
         {
             lock (_projectDataLock)
             {
                 _projectData = data;
-                _isDirty = false;
+                _isEngineeringDataDirty = false;
             }
         }
 

@@ -11,7 +11,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
         private readonly object _customAttributesDataLock;
         private byte[] _engineeringData;
         private string _customAttributesData;
-        private bool _isDirty;
+        private bool _isEngineeringDataDirty;
         private bool _isCustomAttributesDirty;
 
         public TopologyRecord2(string nodeId) {
@@ -19,7 +19,7 @@ namespace SydaRio.FdtContainer.DbAdapter {
             _engineeringDataLock = new object();
             _customAttributesDataLock = new object();
             // New records start dirty. Records filled through an Internal setter start clean.
-            _isDirty = true;
+            _isEngineeringDataDirty = true;
             _isCustomAttributesDirty = true;
         }
 
@@ -32,9 +32,8 @@ namespace SydaRio.FdtContainer.DbAdapter {
                 throw new Exceptions.DataRecordNotLockedException(DbAdapterResource.DataRecordNotLockedExceptionCouldNotSaveTopologyEngineeringData);
             }
             lock (_engineeringDataLock) {
-                // _isDirty marks the engineering data; the custom attributes have their own flag.
                 _engineeringData = engineeringData;
-                _isDirty = true;
+                _isEngineeringDataDirty = true;
             }
             // The event is raised after the field lock is released, so handlers never run while it
             // is held.
@@ -65,13 +64,13 @@ namespace SydaRio.FdtContainer.DbAdapter {
         #endregion
 
         internal bool IsDirty() {
-            return _isDirty || _isCustomAttributesDirty;
+            return _isEngineeringDataDirty || _isCustomAttributesDirty;
         }
 
-        internal void InternalSetEnigneeringData(byte[] data) {
+        internal void InternalSetEngineeringData(byte[] data) {
             lock (_engineeringDataLock) {
                 _engineeringData = data;
-                _isDirty = false;
+                _isEngineeringDataDirty = false;
             }
         }
 

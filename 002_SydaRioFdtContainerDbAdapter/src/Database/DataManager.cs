@@ -107,32 +107,32 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
         /// <exception cref="SqlCeNotInstalledException">Sql Ce is not installed</exception>
         public bool OpenConnection()
         {
-            string readModel;
+            string fileMode;
 
             switch (AccessMode)
             {
                 case DataAccessModeEnum.SharedRead:
-                    readModel = "Shared Read";
+                    fileMode = "Shared Read";
                     break;
                 case DataAccessModeEnum.ReadOnly:
-                    readModel = "Read Only";
+                    fileMode = "Read Only";
                     break;
                 default:
-                    readModel = "Read Write";
+                    fileMode = "Read Write";
                     break;
             }
 
-            string connStrBuilder = string.Format(
+            string baseConnStr = string.Format(
                     CultureInfo.InvariantCulture,
                     "Data Source='{0}';File Mode='{1}';Encrypt=FALSE;LCID=1033",
-                    ProjectFileName, readModel);
+                    ProjectFileName, fileMode);
 
-            var connStr = new StringBuilder(connStrBuilder);
+            var connStrBuilder = new StringBuilder(baseConnStr);
 
             // 由于Database File Assembly不能存取，因此用户必须指定目录来放置temp file，否则读取时必出错
             if (AccessMode == DataAccessModeEnum.ReadOnly)
             {
-                connStr.Append(string.Format(
+                connStrBuilder.Append(string.Format(
                 CultureInfo.InvariantCulture,
                 ";Temp File Directory='{0}'",
                 GetAbsolutePath("Fdt2TestFrame", "Temp")));
@@ -140,7 +140,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
 
             try
             {
-                _connection = new System.Data.SqlServerCe.SqlCeConnection(connStr.ToString());
+                _connection = new System.Data.SqlServerCe.SqlCeConnection(connStrBuilder.ToString());
 
             }
             catch (System.Data.SqlServerCe.SqlCeException exception)
@@ -340,7 +340,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 newData = null;
                 return indexInSourceArray;
             }
-            length = length > 8000 ? 8000 : length;
+            length = length > DatabaseConstants.BinaryDataColumnMaxLength ? DatabaseConstants.BinaryDataColumnMaxLength : length;
             newData = new byte[length];
             Array.Copy(data, indexInSourceArray, newData, 0, length);
             indexInSourceArray += length;
@@ -356,7 +356,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 newData = null;
                 return indexInSource;
             }
-            length = length > 4000 ? 4000 : length;     // 为了能切分为可能含有头尾BOM数据的XML片
+            length = length > DatabaseConstants.XmlDataColumnMaxLength ? DatabaseConstants.XmlDataColumnMaxLength : length;     // 为了能切分为可能含有头尾BOM数据的XML片
             newData = data.Substring(indexInSource, length);
             indexInSource += length;
             return indexInSource;
@@ -466,13 +466,13 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 if (dtmList.Count == 0)
                 {
                     // Add
-                    var dtm2i = new DTM
+                    var newDtm = new DTM
                         {
                             DTMId = dtmId,
                             FormatId = dtm.InstanceData.FormatId,
                             ProjectId = projectId,
                         };
-                    dtmTable.InsertOnSubmit(dtm2i);
+                    dtmTable.InsertOnSubmit(newDtm);
                 }
                 else
                 {
@@ -484,8 +484,8 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 var dtmRecord2 = (DTMRecord2)dtm;
                 if (saveAs || dtmRecord2.IsDirty())
                 {
-                    byte[] enigneeringData = dtmRecord2.GetEnigneeringDataForSave();
-                    SaveBinaryData(dtmId, enigneeringData, saveAs);
+                    byte[] engineeringData = dtmRecord2.GetEngineeringDataForSave();
+                    SaveBinaryData(dtmId, engineeringData, saveAs);
 
                     string customizedAttributions = dtmRecord2.GetCustomAttributesForSave();
                     SaveXmlData(dtmId, customizedAttributions, saveAs);
@@ -577,9 +577,9 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                 var record2 = (ProjectRecord2)projectRecord2;
                 if (saveAs || record2.IsDirty())
                 {
-                    var projectId2 = new Guid(projectRecord2.ProjectID);
-                    SaveBinaryData(projectId2, projectRecord2.LoadEngineeringData(), saveAs);
-                    SaveXmlData(projectId2, projectRecord2.LoadCustomAttributes(), saveAs);
+                    var projectGuid = new Guid(projectRecord2.ProjectID);
+                    SaveBinaryData(projectGuid, projectRecord2.LoadEngineeringData(), saveAs);
+                    SaveXmlData(projectGuid, projectRecord2.LoadCustomAttributes(), saveAs);
                 }
             }
         }
@@ -608,9 +608,8 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                     var record = topologyTable2[i];
                     var nodeId = new Guid(record.NodeID);
 
-                    var topologyTable = _projectDatabase.TopologyNodes;
                     var topologyNode = saveAs ? null
-                        : topologyTable.Where(t => t.NodeId == nodeId)
+                        : table.Where(t => t.NodeId == nodeId)
                         .FirstOrDefault(t => t.ProjectId == projectId);
 
                     Topology node;
@@ -749,7 +748,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
             {
                 var id = new Guid(projectRecord2.ProjectID);
                 byte[] data = LoadBinaryData(id);
-                projectRecord2.InternalSetEnigneeringData(data);
+                projectRecord2.InternalSetEngineeringData(data);
 
                 var xmlStr = LoadXmlData(id);
                 projectRecord2.InternalSetCustomAttributes(xmlStr);
@@ -772,23 +771,22 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
                     var data = LoadBinaryData(dtmId);
 
                     var record2 = (DTMRecord2)dtm2;
-                    record2.SetEnigneeringDataOnLoad(data);
+                    record2.SetEngineeringDataOnLoad(data);
 
                     // Customized Attributes
                     string customXmlStr = LoadXmlData(dtmId);
                     record2.SetCustomAttributesOnLoad(customXmlStr);
 
-                    var instanceData = dtm2.InstanceData;
-                    var instanceData2 = (SydaRio.FdtContainer.DbAdapter.DTMInstanceData)instanceData;
+                    var instanceData = (SydaRio.FdtContainer.DbAdapter.DTMInstanceData)dtm2.InstanceData;
 
                     // Format ID
-                    instanceData2.InternalSetFormatId(dtm.FormatId);
+                    instanceData.InternalSetFormatId(dtm.FormatId);
 
                     var dataRecords = _projectDatabase.DTMInstanceData
                         .Where(data2 => data2.Id == dtmId);
                     foreach (var data2 in dataRecords)
                     {
-                        var record = (DTMInstanceDataRecord)instanceData2.InternalAddRecord(data2.Key);
+                        var record = (DTMInstanceDataRecord)instanceData.InternalAddRecord(data2.Key);
                         record.InternalSetDescriptor(data2.Descriptor);
 
                         // Swap data reader
@@ -847,7 +845,7 @@ namespace SydaRio.FdtContainer.DbAdapter.Database
 
                     // Engineering Data
                     var data = LoadBinaryData(record.DataIndex);
-                    node.InternalSetEnigneeringData(data);
+                    node.InternalSetEngineeringData(data);
 
                     // Customized Attributes
                     var customXmlStr = LoadXmlData(record.DataIndex);

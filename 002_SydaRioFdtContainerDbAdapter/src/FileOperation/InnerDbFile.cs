@@ -35,8 +35,7 @@ namespace SydaRio.FdtContainer.DbAdapter.FileOperation
         public bool OpenFile(DataAccessModeEnum dataAccessMode)
         {
             _dbConnection = new DataManager(_filePath, dataAccessMode);
-            var result = _dbConnection.OpenConnection();
-            return result;
+            return _dbConnection.OpenConnection();
         }
 
         public void SaveFile()
